@@ -1,0 +1,1 @@
+namespace com.bramero.watcher{public delegate void DelegateSingleThreadedMessage (string message);}
