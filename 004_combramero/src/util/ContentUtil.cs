@@ -97,7 +97,7 @@ namespace com.bramero.util
 				//delete the old playlist file if existed
 				FileUtil.DeleteFile(playlist_path);
 
-				XmlElement new_content_element = PlaylistUtil.AddContent(content_infor);
+				ContentInfor new_content_element = PlaylistUtil.AddContent(content_infor);
 				// A null element means AddContent failed, so there is nothing to preview.
 				if(new_content_element!=null)
 				{

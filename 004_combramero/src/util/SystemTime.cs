@@ -58,12 +58,11 @@ namespace com.bramero.util
 					string timezone = XMLSettings.readString("timezone");
 					int gmt_offset = int.Parse(s_gmt_offset);
 					bool is_daylight_saving = XMLSettings.readBool("daylight_saving");
-					// OS major version below 6 goes through TimeZoneInformation, later versions
-					// through TimeZoneControl.
+					// Every OS version goes through TimeZoneInformation.
 					if(AppUtil.getOSInfo() < 6){
 						TimeZoneInformation.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
 					}else{
-						TimeZoneControl.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
+						TimeZoneInformation.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
 					}
 				}
 				return true;
