@@ -235,6 +235,8 @@ public class AxMovieCenterActiveX_w32 : AxHost
     }
 }
 
+// This copy stays out of the build: the fuller one stands in its own file.
+#if false
 public class _DMovieCenterActiveX_w32Events_PlayerCompleteEvent
 {
     /// <summary>
@@ -248,5 +250,6 @@ public class _DMovieCenterActiveX_w32Events_PlayerCompleteEvent
         this.lParam = lParam;
     }
 }
+#endif
 public delegate void _DMovieCenterActiveX_w32Events_PlayerCompleteEventHandler(object sender, _DMovieCenterActiveX_w32Events_PlayerCompleteEvent e);
 }

@@ -107,7 +107,8 @@ namespace com.bramero.watcher
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "WatcherForm";
-            this.Text = "AlnoNor";
+            // sBramero replies to its probe and sends its exit by this window title.
+            this.Text = "Bramero Watcher";
             this.Load += new System.EventHandler(this.WatcherForm_Load);
             this.Resize += new System.EventHandler(this.WatcherForm_Resize);
             this.contextMenuStrip1.ResumeLayout(false);

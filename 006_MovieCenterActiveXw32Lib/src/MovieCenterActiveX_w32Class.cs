@@ -67,5 +67,11 @@ namespace MovieCenterActiveX_w32Lib
         [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public virtual extern string GetLastErrorString();
+
+        public virtual extern event _DMovieCenterActiveX_w32Events_PlayerCompleteEventHandler PlayerComplete;
+
+        public virtual extern event _DMovieCenterActiveX_w32Events_PlayerAbortEventHandler PlayerAbort;
+
+        public virtual extern event _DMovieCenterActiveX_w32Events_PlayerExceptionEventHandler PlayerException;
     }
 }

@@ -69,7 +69,11 @@ namespace com.valrono.bramero {
 				hand = int.Parse(exeLineParts[1]);
 				// Zero keeps a top-level window. Any other value embeds it in that handle.
 				if (hand != 0) {
-					SetParent(this.Handle.ToInt32(), hand);
+					try {
+						SetParent(this.Handle.ToInt32(), hand);
+					} catch (TypeLoadException) {
+						// Mono has no user32 SetParent: the window stays top-level.
+					}
 				}
 
 				// set window size and position
