@@ -62,8 +62,30 @@ namespace com.bramero.util
 		/// </summary>
 		public static bool PrevInstance()
 		{
-			Process[] procs = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-			return procs != null && procs.Length > 1;
+			return getProcesses(Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)).Count > 1;
+		}
+
+		/// <summary>
+		/// The processes of the program with this name. Under Mono a program that another one
+		/// started runs under the name "mono-sgen": it is known by its command line.
+		/// </summary>
+		private static ArrayList getProcesses(string name)
+		{
+			ArrayList list = new ArrayList();
+			foreach (Process p in Process.GetProcesses())
+			{
+				try
+				{
+					if (string.Equals(p.ProcessName, name, StringComparison.OrdinalIgnoreCase)
+						|| (p.ProcessName.StartsWith("mono") && File.Exists("/proc/" + p.Id + "/cmdline")
+							&& File.ReadAllText("/proc/" + p.Id + "/cmdline").IndexOf(name + ".exe", StringComparison.OrdinalIgnoreCase) >= 0))
+					{
+						list.Add(p);
+					}
+				}
+				catch { }
+			}
+			return list;
 		}
 
 		/// <summary>
@@ -95,11 +117,16 @@ namespace com.bramero.util
 		}
 
 		/// <summary>
-		/// Starts the player; with hide the player is started without its window taking focus.
+		/// Starts the player; with need_restart a running player is stopped first, so that it
+		/// starts anew (its callers restart the show).
 		/// </summary>
-		public static void startPlayer(bool hide, string path)
+		public static void startPlayer(bool need_restart, string path)
 		{
-			startApp(path, hide ? ProcessWindowStyle.Minimized : ProcessWindowStyle.Normal);
+			if (need_restart)
+			{
+				stopApp(Path.GetFileNameWithoutExtension(path));
+			}
+			startApp(path, ProcessWindowStyle.Normal);
 		}
 
 		public static void startPlayer(string path)
@@ -145,7 +172,7 @@ namespace com.bramero.util
 		public static bool stopApp(string name)
 		{
 			bool found = false;
-			foreach (Process p in Process.GetProcessesByName(name))
+			foreach (Process p in getProcesses(name))
 			{
 				try
 				{
@@ -163,7 +190,7 @@ namespace com.bramero.util
 
 		public static bool isAppRunning(string name)
 		{
-			return Process.GetProcessesByName(name).Length > 0;
+			return getProcesses(name).Count > 0;
 		}
 
 		public static void stopBramero(string name)

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 
 using com.bramero.forms;
+using com.bramero.util;
 
 namespace PlayerServer
 {
@@ -18,7 +19,7 @@ namespace PlayerServer
             Application.SetCompatibleTextRenderingDefault(false);
             try
             {
-                if (PrevInstance())
+                if (AppUtil.PrevInstance())
                 {
                     return;
                 }

@@ -18,6 +18,8 @@ namespace com.bramero.feeds
     /// </summary>
     public class ExternalFeedManager : FeedManager
     {
+        private ArrayList keyList;
+
         public ExternalFeedManager(XmlNodeList fields)
             : base()
         {
@@ -162,7 +164,7 @@ namespace com.bramero.feeds
             is_busy = true;
 
 
-            string fld_cacheFeedLocation = getFeedCacheLocation() + "\\feed-external";
+            string fld_cacheFeedLocation = getFeedCacheLocation() + "/feed-external";
 
             if (!Directory.Exists(fld_cacheFeedLocation))
                 Directory.CreateDirectory(fld_cacheFeedLocation);
@@ -181,7 +183,7 @@ namespace com.bramero.feeds
                             fileToDownload += ".xml";
                         }
 
-                        String urlToDownload = fld_cacheFeedLocation + "\\" + fileToDownload;
+                        String urlToDownload = fld_cacheFeedLocation + "/" + fileToDownload;
 
                         Logger.finer("[FEED]Checking feed update: " + url);
 
@@ -225,11 +227,11 @@ namespace com.bramero.feeds
                                 fileToDownload = fileToDownload.Remove(fileToDownload.Length - 4, 4);
                             }
 
-                            ArrayList downloadedmedia = FeedMediaManager.GetRssMedia(fld_cacheFeedLocation + "\\" + fileToDownload, forceDownload);
+                            ArrayList downloadedmedia = FeedMediaManager.GetRssMedia(fld_cacheFeedLocation + "/" + fileToDownload, forceDownload);
 
                             if (downloadedmedia != null && downloadedmedia.Count != 0)
                             {
-                                FeedMediaManager.AddMediaToDelete(downloadedmedia, fld_cacheFeedLocation + "\\" + fileToDownload, getFeedCacheLocation() + "\\FeedMediaToBeDeleted.txt");
+                                FeedMediaManager.AddMediaToDelete(downloadedmedia, fld_cacheFeedLocation + "/" + fileToDownload, getFeedCacheLocation() + "/FeedMediaToBeDeleted.txt");
                             }
 
                         }
@@ -257,7 +259,7 @@ namespace com.bramero.feeds
                 if (key != "off")
                 {
 
-                    String fld_cacheFeedLocation = getFeedCacheLocation() + "\\feed-external";
+                    String fld_cacheFeedLocation = getFeedCacheLocation() + "/feed-external";
 
 
                     String fileToDownload = HTTPFileUtil.generateFileName(key);
@@ -268,7 +270,7 @@ namespace com.bramero.feeds
                     }
 
 
-                    String urlToDownload = fld_cacheFeedLocation + "\\" + fileToDownload;
+                    String urlToDownload = fld_cacheFeedLocation + "/" + fileToDownload;
 
                     return urlToDownload;
 

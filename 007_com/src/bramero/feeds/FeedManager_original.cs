@@ -113,7 +113,7 @@ public abstract class FeedManager {
 	
 	public String getFeedCacheLocation(){
 		String rootPath = AppUtil.GetAppPath();
-		String sCachePath = rootPath+XMLSettings.readString("cache.root")+"\\feeds";
+		String sCachePath = rootPath+XMLSettings.readString("cache.root")+"/feeds";
 		return sCachePath;
 	}
 
@@ -246,7 +246,7 @@ public class YahooWeatherFeedManager : FeedManager {
         }
         is_busy = true;
 
-		String cachePath = getFeedCacheLocation() +"\\feed-yahoowaether";
+		String cachePath = getFeedCacheLocation() +"/feed-yahoowaether";
 		if(!Directory.Exists(cachePath)){
 			Directory.CreateDirectory(cachePath);
 		}
@@ -257,7 +257,7 @@ public class YahooWeatherFeedManager : FeedManager {
 				outFileName = outFileName + ".xml";
 			}
 
-            string oldXmlFileName = cachePath + "\\" + outFileName;
+            string oldXmlFileName = cachePath + "/" + outFileName;
 			string downloadFile = oldXmlFileName + ".tmp";
 
 			Logger.finer("[FEED]Checking feed update: "+url);
@@ -289,12 +289,12 @@ public class YahooWeatherFeedManager : FeedManager {
 		try
 		{
 			if (url != "off") {
-				String cachePath = getFeedCacheLocation() +"\\feed-yahoowaether";
+				String cachePath = getFeedCacheLocation() +"/feed-yahoowaether";
 				string outFileName = HTTPFileUtil.generateFileName(url);
 				if(!outFileName.EndsWith(".xml")){
 					outFileName = outFileName + ".xml";
 				}
-				oldXmlFilePath = cachePath + "\\" + outFileName;
+				oldXmlFilePath = cachePath + "/" + outFileName;
 			}
 			
 		} catch(Exception ex){

@@ -22,7 +22,7 @@ namespace com.bramero.feeds
         public static string DownloadMedia(string filePath, string url, bool forceDownload)
         {
            string name = HTTPFileUtil.generateFileName(url);
-           string finalName = filePath + "\\" + name;
+           string finalName = filePath + "/" + name;
 
            try
            {

@@ -15,7 +15,7 @@ public class GenericFeedManager:FeedManager
             if (is_busy) return;
             is_busy = true;
 
-            string local = getFeedCacheLocation() + "\\" + this.name;
+            string local = getFeedCacheLocation() + "/" + this.name;
             if (!Directory.Exists(local)) Directory.CreateDirectory(local);
 
             for (int i = 0; i < keys.Length; i++)
@@ -25,7 +25,7 @@ public class GenericFeedManager:FeedManager
                     if (keys[i] != null && keys[i].Trim() != "" && keys[i] != "off" && !keys[i].StartsWith("off|"))
                     {
                         string current = path + keys[i].Trim() + ".xml";
-                        string file = local + "\\" + keys[i].Trim() + ".xml";
+                        string file = local + "/" + keys[i].Trim() + ".xml";
                         string[] sMediaSettings = keys[i].Trim().Split(new char[] { '|' });
 
                         if(sMediaSettings[0] != "off")
@@ -34,7 +34,7 @@ public class GenericFeedManager:FeedManager
                             if (sMediaSettings.Length  >= 2)
                             {
                                 current = path + sMediaSettings[0] + ".xml";
-                                file = local + "\\" + sMediaSettings[0] + ".xml";
+                                file = local + "/" + sMediaSettings[0] + ".xml";
                             }
                            
                             Logger.finer("[FEED]Checking feed update: " + current);
@@ -64,13 +64,13 @@ public class GenericFeedManager:FeedManager
                                 {
                                     // get media that should be deleted...
                                     ArrayList asToBeDeleted =
-                                        FeedMediaManager.GetApNewsMedia(local + "\\" + sMediaSettings[0], forceDownload);
+                                        FeedMediaManager.GetApNewsMedia(local + "/" + sMediaSettings[0], forceDownload);
                                     if (asToBeDeleted != null && asToBeDeleted.Count > 0)
                                     {
                                         // save to file
                                         FeedMediaManager.AddMediaToDelete(asToBeDeleted,
-                                                local + "\\" + sMediaSettings[0],
-                                                getFeedCacheLocation() + "\\" +
+                                                local + "/" + sMediaSettings[0],
+                                                getFeedCacheLocation() + "/" +
                                                 "FeedMediaToBeDeleted.txt");
                                     }
                                 }
@@ -100,9 +100,9 @@ public class GenericFeedManager:FeedManager
             {
                 if (key != "off")
                 {
-                    string local = getFeedCacheLocation() + "\\" + this.name;
+                    string local = getFeedCacheLocation() + "/" + this.name;
 
-                    file = local + "\\" + key + ".xml";
+                    file = local + "/" + key + ".xml";
                 } 
             }
             catch (Exception e)

@@ -131,7 +131,7 @@ namespace com.bramero.feeds
         {
 
 
-            string local = getFeedCacheLocation() + "\\" + "feed-external";
+            string local = getFeedCacheLocation() + "/" + "feed-external";
             if (!System.IO.Directory.Exists(local)) System.IO.Directory.CreateDirectory(local);
 
             for (int i = 0; i < keys.Length; i++)
@@ -142,7 +142,7 @@ namespace com.bramero.feeds
                     {
                         string current = keys[i].Trim();
                         string key = HTTPFileUtil.generateFileName(current);
-                        string file = local + "\\" + key + ".xml";
+                        string file = local + "/" + key + ".xml";
                         string[] sMediaSettings = keys[i].Split(new char[] { '|' });
 
 
@@ -151,7 +151,7 @@ namespace com.bramero.feeds
                             if (sMediaSettings.Length >= 2)
                             {
                                 current = sMediaSettings[0];
-                                file = local + "\\" + HTTPFileUtil.generateFileName(sMediaSettings[0]) + ".xml";
+                                file = local + "/" + HTTPFileUtil.generateFileName(sMediaSettings[0]) + ".xml";
                             }
 
                             Logger.finer("[FEED]Checking feed update: " + current);
@@ -192,11 +192,11 @@ namespace com.bramero.feeds
             {
                 if (key != "off")
                 {
-                    string local = getFeedCacheLocation() + "\\" +
+                    string local = getFeedCacheLocation() + "/" +
                                                                   "feed-external";
 
                     string f = HTTPFileUtil.generateFileName(key);
-                    file = local + "\\" + f + ".xml";
+                    file = local + "/" + f + ".xml";
                 }
             }
             catch (Exception e)

@@ -12,6 +12,8 @@ using com.bramero.forms;
 
     public class MlsFeedManager : FeedManager
     {
+	private ArrayList d;
+	private System.Threading.Timer c;
 	public MlsFeedManager(XmlNodeList fields)
         {
 		d = new ArrayList();
@@ -25,7 +27,7 @@ using com.bramero.forms;
 		if (is_busy)        return;
                 is_busy = true;
 
-		string local = getFeedCacheLocation() + "\\feed-mls";
+		string local = getFeedCacheLocation() + "/feed-mls";
 		if (!Directory.Exists(local)) Directory.CreateDirectory(local);
 
 		for (int i = 0; i < keys.Length; i++) 
@@ -36,7 +38,7 @@ using com.bramero.forms;
                                 {
 					string current = keys[i].Trim();
 					string key     = HTTPFileUtil.generateFileName(current);
-					string file    = local + "\\" + key;
+					string file    = local + "/" + key;
 
 					Logger.finer("[FEED]Checking feed update: " + current);
 					bool downloaded = false;
@@ -63,13 +65,13 @@ using com.bramero.forms;
 							key = key.Remove(key.Length - 4,4);
 
 						ArrayList asToBeDeleted = 
-							FeedMediaManager.GetMlsMedia(local + "\\" + key, forceDownload);
+							FeedMediaManager.GetMlsMedia(local + "/" + key, forceDownload);
 						if (asToBeDeleted != null && asToBeDeleted.Count > 0)
                                                 {
 							// save to file
 							FeedMediaManager.AddMediaToDelete(asToBeDeleted, 
-									local + "\\" + key, 
-									getFeedCacheLocation() + "\\" + 
+									local + "/" + key, 
+									getFeedCacheLocation() + "/" + 
 									"FeedMediaToBeDeleted.txt" );
 						}
 					 }
@@ -91,7 +93,7 @@ using com.bramero.forms;
                 {
 			if (key != "off") 
                         {
-				string local = getFeedCacheLocation() + "\\" + 
+				string local = getFeedCacheLocation() + "/" + 
                                                                  "feed-mls";
                                  
 				if (!key.StartsWith("http://") && !key.StartsWith("https://"))
@@ -99,7 +101,7 @@ using com.bramero.forms;
 				if (!key.EndsWith(".xml"))
 					key = key + ".xml";
 				key = HTTPFileUtil.generateFileName(key);
-				file = local + "\\" + key;
+				file = local + "/" + key;
 			}
 		}
 		catch (Exception e)

@@ -23,7 +23,7 @@ namespace com.bramero.feeds
             this.is_busy = true;
 
             //make sure we  have directories created
-            string cacheLocation = this.getFeedCacheLocation() + "\\" + "news";
+            string cacheLocation = this.getFeedCacheLocation() + "/" + "news";
             if (!Directory.Exists(cacheLocation))
             {
                 Directory.CreateDirectory(cacheLocation);
@@ -38,7 +38,7 @@ namespace com.bramero.feeds
                     if (keys[i] != null && keys[i].Trim() != "" && keys[i] != "off" && !keys[i].StartsWith("off" + "|"))
                     {
                         string key = (this.path + keys[i].Trim() + ".xml");
-                        string downloadLoc = cacheLocation + "\\" + keys[i].Trim() + ".xml";
+                        string downloadLoc = cacheLocation + "/" + keys[i].Trim() + ".xml";
 
                         string keyStr = keys[i];
 
@@ -50,7 +50,7 @@ namespace com.bramero.feeds
                             if (stateCityStr.Length >= 2)
                             {
                                 key = (this.path + stateCityStr[0] + ".xml");
-                                downloadLoc = cacheLocation + "\\" + stateCityStr[0] + ".xml";
+                                downloadLoc = cacheLocation + "/" + stateCityStr[0] + ".xml";
                             }
 
                             Logger.finer("[FEED]Checking feed update: " + key);
@@ -103,10 +103,10 @@ namespace com.bramero.feeds
                 //off string
                 if (key != "off")
                 {
-                    string cacheLocation = this.getFeedCacheLocation() + "\\" + "news";
+                    string cacheLocation = this.getFeedCacheLocation() + "/" + "news";
 
                     //now try to find it in the cached location
-                    cachedLocation = cacheLocation + "\\" + key + ".xml";
+                    cachedLocation = cacheLocation + "/" + key + ".xml";
                 }
             }
             catch (Exception e)

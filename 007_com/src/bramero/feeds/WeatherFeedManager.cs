@@ -14,7 +14,7 @@ public class WeatherFeedManager:FeedManager
             if (is_busy) return;
             is_busy = true;
 
-            string local = getFeedCacheLocation() + "\\" + "weather";
+            string local = getFeedCacheLocation() + "/" + "weather";
             if (!Directory.Exists(local)) Directory.CreateDirectory(local);
 
             for (int i = 0; i < keys.Length; i++)
@@ -26,7 +26,7 @@ public class WeatherFeedManager:FeedManager
                         keys[i] = keys[i].Trim();
 
                         string current = path + keys[i] + ".xml";
-                        string file = local + "\\" + keys[i] + ".xml";
+                        string file = local + "/" + keys[i] + ".xml";
                         string[] sMediaSettings = keys[i].Split(new char[] { '|' });
 
                         if (sMediaSettings.Length >= 2)
@@ -34,7 +34,7 @@ public class WeatherFeedManager:FeedManager
                             if (sMediaSettings.Length  >= 2)
                             {
                                 current = path + sMediaSettings[0] + ".xml";
-                                file = local + "\\" + sMediaSettings[0] + ".xml";
+                                file = local + "/" + sMediaSettings[0] + ".xml";
                             }
                            
                             Logger.finer("[FEED]Checking feed update: " + current);
@@ -74,10 +74,10 @@ public class WeatherFeedManager:FeedManager
             string file = null;
             try
             {
-                string local = getFeedCacheLocation() + "\\" + "weather";
+                string local = getFeedCacheLocation() + "/" + "weather";
                 key = key.Trim();
 
-                file = local + "\\" + key + ".xml";
+                file = local + "/" + key + ".xml";
 
             }
             catch (Exception e)

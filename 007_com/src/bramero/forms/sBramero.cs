@@ -16,9 +16,13 @@ using com.bramero.objects;
 using com.bramero.util;
 using System.Security;
 using System.IO;
+using RS232 = com.bramero.util.RS232;
 
 namespace com.bramero.forms
 {
+    public delegate void DelegateSingleThreadStatus(string status_type);
+    public delegate void DelegateSingleThreadedSetDisplayPower(bool on);
+
     public class sBramero : Form
     {
         private const int WM_COPYDATA = 0x004A;

@@ -215,8 +215,8 @@ namespace com.bramero.threads
             _client = client;
             _stream = client.GetStream();
             _buffer = new byte[BufferSize];
-            CACHE_ROOT = AppUtil.GetAppPath() + "player_resources\\";
-            CACHE_TEMP = AppUtil.GetAppPath() + "player_tmp_resources\\";
+            CACHE_ROOT = AppUtil.GetAppPath() + "player_resources/";
+            CACHE_TEMP = AppUtil.GetAppPath() + "player_tmp_resources/";
         }
         public bool StartRead()
         {
@@ -1115,7 +1115,7 @@ namespace com.bramero.threads
         {
             try
             {
-                string configPath = CACHE_ROOT + "\\config.txt";
+                string configPath = CACHE_ROOT + "config.txt";
                 if (File.Exists(configPath))
                 {
                     StreamReader reader = File.OpenText(configPath);
@@ -1192,7 +1192,7 @@ namespace com.bramero.threads
         {
             for (int i = 0; i < showNames.Count; i++)
             {
-                string playlist_path = CACHE_TEMP + XML_PATH + "\\" + (String)showNames[i] + ".xml";
+                string playlist_path = CACHE_TEMP + XML_PATH + (String)showNames[i] + ".xml";
                 playlist_path = CheckMarquee(playlist_path);
                 if (File.Exists(playlist_path))
                 {
@@ -1307,10 +1307,10 @@ namespace com.bramero.threads
             {
                 for (int i = 0; i < showNames.Count; i++)
                 {
-                    string playlist_path = CACHE_TEMP + XML_PATH + "\\" + (String)showNames[i] + ".xml";
+                    string playlist_path = CACHE_TEMP + XML_PATH + (String)showNames[i] + ".xml";
                     if (!System.IO.File.Exists(playlist_path))
                     {
-                        playlist_path = CACHE_ROOT + XML_PATH + "\\" + (String)showNames[i] + ".xml";
+                        playlist_path = CACHE_ROOT + XML_PATH + (String)showNames[i] + ".xml";
                     }
                     SortedList lst = GetMediaFiles(playlist_path);
                     if (lst != null && lst.Count > 0)
@@ -1345,7 +1345,7 @@ namespace com.bramero.threads
                         file_size = long.Parse(keyValue);
                     }
 
-                    HTTPFileUtil.downloadFileIfNewerAndNeeded(CACHE_TEMP + "\\http_download\\" + HTTPFileUtil.generateFileName(key), key.Replace("\\", "/"), CACHE_ROOT + "\\http_download\\" + HTTPFileUtil.generateFileName(key), file_size, "", "", "media", "", "", "");
+                    HTTPFileUtil.downloadFileIfNewerAndNeeded(CACHE_TEMP + "http_download/" + HTTPFileUtil.generateFileName(key), key.Replace("\\", "/"), CACHE_ROOT + "http_download/" + HTTPFileUtil.generateFileName(key), file_size, "", "", "media", "", "", "");
                 }
                 catch (Exception)
                 {
@@ -2881,13 +2881,13 @@ namespace com.bramero.threads
                 switch (file_type)
                 {
                     case FILE0:
-                        dirPath = CACHE_ROOT + "\\";
+                        dirPath = CACHE_ROOT;
                         fileName = "config.txt";
                         break;
                     case FILE1:
                         this.getRemoteConfiguration();
 
-                        XML_PATH = "\\" + XMLSettings.readString("application") + "\\" + XMLSettings.readString("location") + "\\";
+                        XML_PATH = XMLSettings.readString("application") + "/" + XMLSettings.readString("location") + "/";
 
                         dirPath = CACHE_TEMP + XML_PATH;
                         fileName = "site_layout.xml";
@@ -2913,7 +2913,7 @@ namespace com.bramero.threads
                         }
                         break;
                     case FILE5:
-                        dirPath = AppUtil.GetAppPath() + "update_zip\\";
+                        dirPath = AppUtil.GetAppPath() + "update_zip/";
                         fileName = "update.zip";
                         break;
                     case FILE6:

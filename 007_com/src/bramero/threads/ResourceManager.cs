@@ -95,7 +95,7 @@ namespace com.bramero.threads
                 MIN_DISKSPACE = 200 * 1024 * 1024;
             }
 
-            XML_PATH = "\\" + APPLICATION + "\\" + LOCATION;
+            XML_PATH = "/" + APPLICATION + "/" + LOCATION;
         }
 
         public void start(bool shouldDelay)
@@ -300,10 +300,10 @@ namespace com.bramero.threads
         {
             try
             {
-                string local_temp_file = CACHE_TEMP + XML_PATH + "\\site_layout.xml";
+                string local_temp_file = CACHE_TEMP + XML_PATH + "/site_layout.xml";
                 if (!File.Exists(local_temp_file)) // revert to cache if download failed
                 {
-                    local_temp_file = CACHE_ROOT + XML_PATH + "\\site_layout.xml";
+                    local_temp_file = CACHE_ROOT + XML_PATH + "/site_layout.xml";
                 }
                 if (!File.Exists(local_temp_file)) return null;
                 if (File.Exists(local_temp_file))
@@ -454,7 +454,7 @@ namespace com.bramero.threads
                     if (!downloaded_templates.Contains(template))
                     {
                         HTTPFileUtil.downloadFileIfNewer(CACHE_TEMP + "\\templates\\template_as3_" + template + ".swf",
-                            TEMPLATE_URL + template, CACHE_ROOT + "\\templates\\template_as3_" + template + ".swf", "template");
+                            TEMPLATE_URL + template, CACHE_ROOT + "\\templates\\template_as3_" + template + ".swf", "template", "", "");
                         downloaded_templates.Add(template);
                     }                    
                 }
@@ -518,10 +518,10 @@ namespace com.bramero.threads
             {
                 for (int i = 0; i < showNames.Count; i++)
                 {
-                    string playlist_file = CACHE_TEMP + XML_PATH + "\\" + (string)showNames[i] + ".xml";
+                    string playlist_file = CACHE_TEMP + XML_PATH + "/" + (string)showNames[i] + ".xml";
                     if (!File.Exists(playlist_file))
                     {
-                        playlist_file = CACHE_ROOT + XML_PATH + "\\" + (string)showNames[i] + ".xml";
+                        playlist_file = CACHE_ROOT + XML_PATH + "/" + (string)showNames[i] + ".xml";
                     }
 
                     SortedList sl = GetMediaFiles(playlist_file);
@@ -555,9 +555,9 @@ namespace com.bramero.threads
                         long l_media_file_size = Int64.Parse(media_file_size);
                     }
 
-                    HTTPFileUtil.downloadFileIfNewer(CACHE_TEMP + "\\http_download\\" + HTTPFileUtil.generateFileName(remote_media_url),
+                    HTTPFileUtil.downloadFileIfNewer(CACHE_TEMP + "/http_download/" + HTTPFileUtil.generateFileName(remote_media_url),
                         remote_media_url.Replace("\\", "/"),
-                        CACHE_ROOT + "\\http_download\\" + HTTPFileUtil.generateFileName(remote_media_url), "media");
+                        CACHE_ROOT + "/http_download/" + HTTPFileUtil.generateFileName(remote_media_url), "media", "", "");
                 }
                 catch (Exception)
                 {
@@ -667,11 +667,11 @@ namespace com.bramero.threads
         {
             for (int iCnt = 0; iCnt < showNames.Count; iCnt++)
             {
-                string playlist_file = CACHE_TEMP + XML_PATH + "\\" + (string)showNames[iCnt] + ".xml";
+                string playlist_file = CACHE_TEMP + XML_PATH + "/" + (string)showNames[iCnt] + ".xml";
                 playlist_file = CheckMarquee(playlist_file);
                 if (!File.Exists(playlist_file))
                 {
-                    playlist_file = CACHE_ROOT + XML_PATH + "\\" + (string)showNames[iCnt] + ".xml";
+                    playlist_file = CACHE_ROOT + XML_PATH + "/" + (string)showNames[iCnt] + ".xml";
                     playlist_file = CheckMarquee(playlist_file);
                 }
 

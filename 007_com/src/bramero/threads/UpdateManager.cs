@@ -18,7 +18,7 @@ namespace com.bramero.threads
         public UpdateManager()
         {
             appDir = AppUtil.GetAppPath();
-            updateDir = appDir + "update_zip\\";
+            updateDir = appDir + "update_zip/";
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace com.bramero.threads
             try
             {
                 string srcName = updateDir + "update.zip";
-                string dstName = updateDir + "update\\";
+                string dstName = updateDir + "update/";
                 UnZipClass.UnZip(srcName, dstName);
                 Logger.info("***NEW VERSION UPDATE: unzip done " + srcName);
                 Thread.Sleep(500);
@@ -59,7 +59,7 @@ namespace com.bramero.threads
                 FileUtil.DeleteFile(srcName);
                 Logger.info("***NEW VERSION UPDATE: zip delete done " + srcName);
             
-                string exePath = dstName + "\\VallaRenUpdater.exe";
+                string exePath = dstName + "VallaRenUpdater.exe";
                 if (File.Exists(exePath))
                 {
                     Logger.info("***NEW VERSION UPDATE: exePath found " + exePath);
