@@ -126,7 +126,7 @@ namespace com.bramero.util
 			{
 				stopApp(Path.GetFileNameWithoutExtension(path));
 			}
-			startApp(path, ProcessWindowStyle.Normal);
+			startApp(path);
 		}
 
 		public static void startPlayer(string path)
@@ -138,11 +138,6 @@ namespace com.bramero.util
 		/// Starts a program by its path, or by its name in the application folder.
 		/// </summary>
 		public static void startApp(string app)
-		{
-			startApp(app, ProcessWindowStyle.Normal);
-		}
-
-		private static void startApp(string app, ProcessWindowStyle style)
 		{
 			try
 			{
@@ -156,7 +151,6 @@ namespace com.bramero.util
 				}
 				ProcessStartInfo info = new ProcessStartInfo(app);
 				info.WorkingDirectory = GetAppPath();
-				info.WindowStyle = style;
 				Process.Start(info);
 				Logger.info("[AppUtil]Started " + app);
 			}
