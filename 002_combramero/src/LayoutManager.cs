@@ -200,7 +200,7 @@ namespace com.bramero
 		        // This reassigns settings_path to a different folder scheme from the one the
 		        // constructor builds. Both the layout file and every zone playlist are then
 		        // resolved relative to this path.
-		        settings_path = com.bramero.util.AppUtil.GetAppPath()+XMLSettings.readString("cache.root")+"\\"+XMLSettings.readString("application")+"\\"+XMLSettings.readString("location")+"\\";
+		        settings_path = Path.Combine(com.bramero.util.AppUtil.GetAppPath()+XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location")) + Path.DirectorySeparatorChar;
 				LayoutInfor layoutInfo = com.bramero.util.LayoutUtil.GetLayoutFromFile(settings_path+LAYOUT_XML);
 				// With no layout, the lists stay as they were and neither the init timer nor the
 				// recurring-time check is started.

@@ -165,7 +165,7 @@ namespace com.bramero {
                 {
                     this.FormBorderStyle = FormBorderStyle.None;
                     this.WindowState = FormWindowState.Maximized;
-                    this.Text = "VallaRen";
+                    this.Text = "Bramero Player";
                 }
                 else
                 {
@@ -499,7 +499,7 @@ namespace com.bramero {
             //add try catch to avoid crashing Player when XML is generated halfway
             try
             {
-                string _path = AppUtil.GetAppPath() + XMLSettings.readString("cache.root") + "\\" + XMLSettings.readString("application") + "\\" + XMLSettings.readString("location") + "\\site_layout.xml";
+                string _path = Path.Combine(AppUtil.GetAppPath() + XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location"), "site_layout.xml");
                 // The cache folder is built from the "cache.root", "application" and "location"
                 // settings. Until site_layout.xml exists there, start is skipped and the current
                 // display, if any, is left untouched.
@@ -1561,17 +1561,25 @@ namespace com.bramero {
         //show or hide task bar
         public void showTaskBar(bool show)
         {
-            IntPtr hTB = FindWindow("Shell_TrayWnd", "");
-            if (hTB.ToString() != "0")
+            try
             {
-                if (!show)
+                IntPtr hTB = FindWindow("Shell_TrayWnd", "");
+                if (hTB.ToString() != "0")
                 {
-                    ShowWindow(hTB.ToInt32(), 0);
+                    if (!show)
+                    {
+                        ShowWindow(hTB.ToInt32(), 0);
+                    }
+                    else
+                    {
+                        ShowWindow(hTB.ToInt32(), 5);
+                    }
                 }
-                else
-                {
-                    ShowWindow(hTB.ToInt32(), 5);
-                }
+            }
+            catch (Exception e)
+            {
+                // No Windows taskbar (Mono): nothing to show or hide.
+                Logger.fine("[PLAYER]showTaskBar: " + e.Message);
             }
         }
         [DllImport("User32", SetLastError = true, CharSet = CharSet.Auto)]

@@ -61,8 +61,8 @@ namespace com.bramero
 
                     // The name must match the one used at download time; any change to this format
                     // means existing downloads are no longer found.
-                    filePath = getResourcePath() + "\\http_download\\" + HTTPFileUtil.generateFileName(as3var_youtube_url)
-                        + as3var_video_resolution + "." + as3var_video_type;
+                    filePath = Path.Combine(Path.Combine(getResourcePath(), "http_download"), HTTPFileUtil.generateFileName(as3var_youtube_url)
+                        + as3var_video_resolution + "." + as3var_video_type);
 
                     if (!File.Exists(filePath))
                     {

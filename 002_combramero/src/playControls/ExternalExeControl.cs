@@ -128,6 +128,11 @@ namespace com.bramero.playControls
             // AppUtil.GetAppPath is concatenated directly, so it must end with a separator, unlike
             // the other callers, which add "\".
             string exePath = appPath + brameroExeName;
+            // Programs are named without ".exe", which only Windows adds by itself.
+            if (!File.Exists(exePath) && File.Exists(exePath + ".exe"))
+            {
+                exePath += ".exe";
+            }
             // The name comes from slide config and may contain "..\" or an absolute path. Only
             // paths that resolve under the application folder are started.
             if (!isInsideFolder(appPath, exePath))

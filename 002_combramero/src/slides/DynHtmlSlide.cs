@@ -26,7 +26,7 @@ namespace com.bramero.slides
         {
             // The template file name is built from the inherited template value, for example
             // "templates\template_news.dyn".
-            templatePath = getResourcePath() + "\\templates\\template_" + template + ".dyn";
+            templatePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_" + template + ".dyn");
 
             if ((string)fields["preload"] == "true")
             {
@@ -83,9 +83,11 @@ namespace com.bramero.slides
                 webBrowser1.Navigate("about:blank");
 
                 ArrayList args = new ArrayList();
-                args.Add(webBrowser1);
-                args.Add((bool)false);
+                args.Add("");
+                args.Add(false);
+                args.Add(true);
                 args.Add("no");
+                args.Add(htmlStr);
 
                 return slideShow.playFile("browser", args);
             }

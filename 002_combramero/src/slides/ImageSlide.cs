@@ -44,7 +44,7 @@ namespace com.bramero.slides
 					// resourcePath\a.jpg.
 					if (imagePath!=null && imagePath.IndexOf(":")!=1 && imagePath.IndexOf(@"\")!=0)
 					{
-						imagePath=getResourcePath() + @"\"+(string)fields["file"];
+						imagePath=Path.Combine(getResourcePath(), (string)fields["file"]);
 					}
 												
 					if (! File.Exists(imagePath))

@@ -111,7 +111,7 @@ namespace com.bramero.slides
                         BrameroFileInfo fileInfo = (BrameroFileInfo)fileInfoList[i];
                         if (fileInfo != null)
                         {
-                            string validFilePath = getResourcePath() + "\\" + fileInfo.FilePath;
+                            string validFilePath = Path.Combine(getResourcePath(), fileInfo.FilePath);
                             // Files missing on disk or failing the hash check are left out of the
                             // list and add nothing to the total duration.
                             if (File.Exists(validFilePath))

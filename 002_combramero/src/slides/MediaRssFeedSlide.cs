@@ -317,7 +317,7 @@ namespace com.bramero.slides
 								{
 									// Only entries already downloaded into the media folder are
 									// listed; entries without a local file are skipped.
-									string fileName = mediaFolder + "\\" + HTTPFileUtil.generateFileName(src);
+									string fileName = Path.Combine(mediaFolder, HTTPFileUtil.generateFileName(src));
 									if (File.Exists(fileName))
 									{
 										try

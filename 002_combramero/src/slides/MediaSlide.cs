@@ -58,7 +58,7 @@ namespace com.bramero.slides
             // or starts with a backslash. Relative paths are resolved under the resource folder.
             if(filePath != null && filePath.IndexOf(":") != 1 && filePath.IndexOf("\\")!=0)
             {
-                filePath = base.getResourcePath() + "\\" + filePath;
+                filePath = Path.Combine(base.getResourcePath(), filePath);
             }
             if(!File.Exists(filePath))
             {

@@ -17,7 +17,7 @@ namespace com.bramero.slides
 			if(file!=null && file != "")
 			{
 				if(!file.StartsWith("https:") && !file.StartsWith("http:"))
-				    url = getResourcePath()+ "\\" + (string)fields["file"];
+				    url = Path.Combine(getResourcePath(), (string)fields["file"]);
 				else
 					url = (string)fields["file"];
 			}

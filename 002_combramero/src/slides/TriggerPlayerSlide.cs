@@ -42,7 +42,7 @@ namespace com.bramero.slides
 			}	
 			if(moviePath!=null && moviePath.IndexOf(":")!=1 && moviePath.IndexOf("\\")!=0)
 			{
-				moviePath = getResourcePath() + "\\" + moviePath;
+				moviePath = Path.Combine(getResourcePath(), moviePath);
 			}
 			if(!File.Exists(moviePath))
 			{

@@ -42,7 +42,7 @@ namespace com.bramero.slides
                         // resource folder, so "clip.mp4" becomes "<resource>\clip.mp4".
                         if (url.IndexOf(":") != 1 && url.IndexOf("\\") != 0)
                         {
-                            url = getResourcePath() + "\\" + url;
+                            url = Path.Combine(getResourcePath(), url);
                         }
 
                         // Only local files are checked for existence; a stream address is passed

@@ -95,23 +95,23 @@ namespace com.bramero.slides
             {
                 case "single_alphabetical":
                 case "multiple_alphabetical":
-                    fieldOption = FieldOption.NAME;
-                    orderOption = OrderOption.ASCEND;
+                    fieldOption = FieldOption.FileName;
+                    orderOption = OrderOption.Ascending;
                     break;
                 case "single_alphabetical_descend":
                 case "multiple_alphabetical_descend":
-                    fieldOption = FieldOption.NAME;
-                    orderOption = OrderOption.DESCEND;
+                    fieldOption = FieldOption.FileName;
+                    orderOption = OrderOption.Descending;
                     break;
                 case "single_last_modified":
                 case "multiple_last_modified":
-                    fieldOption = FieldOption.LAST_MWRITE;
-                    orderOption = OrderOption.ASCEND;
+                    fieldOption = FieldOption.LastModifiedTime;
+                    orderOption = OrderOption.Ascending;
                     break;
                 case "single_last_modified_descend":
                 case "multiple_last_modified_descend":
-                    fieldOption = FieldOption.LAST_MWRITE;
-                    orderOption = OrderOption.DESCEND;
+                    fieldOption = FieldOption.LastModifiedTime;
+                    orderOption = OrderOption.Descending;
                     break;
                 default:
                     break;

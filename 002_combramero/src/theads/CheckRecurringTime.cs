@@ -338,6 +338,19 @@ namespace com.bramero.theads
         }
 
         /// <summary>
+        /// checkRrule at the given time, for a slide show that asks whether a slide may show.
+        /// </summary>
+        public int checkRrule(Slide slide, DateTime time)
+        {
+            currentTime = time;
+            currentDOW = (int)time.DayOfWeek;
+            currentHR = time.Hour;
+            currentMIN = time.Minute;
+            currentSec = time.Second;
+            return checkRrule(slide);
+        }
+
+        /// <summary>
         /// Matches only to the minute, using the shifted currentTime from the last tick.
         /// </summary>
         private int checkStartTime(Slide slide)

@@ -2552,7 +2552,7 @@ namespace com.bramero.threads
         {
             try
             {
-                if (!AppUtil.sendFormMessage("VallaRen", "sBramero|" + _talk_player_command))
+                if (!AppUtil.sendFormMessage("Bramero Player", "sBramero|" + _talk_player_command))
                 {
                     PlayerNoResponseData();
                 }

@@ -1,0 +1,354 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using com.bramero;
+using com.bramero.slides;
+using com.bramero.util;
+using Xunit;
+
+namespace Bramero.Tests
+{
+    /// <summary>
+    /// The player's jobs, on a content folder made beside the tests (cache.root, application
+    /// and location come from Bramero.exe.config).
+    /// </summary>
+    public class PlayerTests
+    {
+        private static string ContentFolder()
+        {
+            string resources = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"));
+            string folder = Path.Combine(resources, XMLSettings.readString("application"), XMLSettings.readString("location"));
+            Directory.CreateDirectory(folder);
+            foreach (string name in new string[] { "a1", "a2", "b1", "b2" })
+            {
+                using (Bitmap bitmap = new Bitmap(40, 30))
+                {
+                    bitmap.Save(Path.Combine(resources, name + ".png"), ImageFormat.Png);
+                }
+            }
+            return folder;
+        }
+
+        private static string Content(string id, string file)
+        {
+            return "<content id=\"" + id + "\" template=\"image\" template_type=\"image\" duration=\"1\">" +
+                "<field name=\"file\" type=\"media\">" + file + "</field></content>";
+        }
+
+        private static void Wait(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+
+        // Two zones each play their images in turn for their durations; a content whose file
+        // is missing is skipped.
+        [Fact]
+        public void LayoutOfTwoImageZonesPlaysEachZoneInTurn()
+        {
+            string folder = ContentFolder();
+            File.WriteAllText(Path.Combine(folder, "site_layout.xml"), "<site_layout width=\"800\" height=\"600\">" +
+                "<zone name=\"left\" xpos=\"0\" ypos=\"0\" width=\"400\" height=\"600\"/>" +
+                "<zone name=\"right\" xpos=\"400\" ypos=\"0\" width=\"400\" height=\"600\"/></site_layout>");
+            File.WriteAllText(Path.Combine(folder, "left.xml"), "<playlist>" + Content("a1", "a1.png") +
+                Content("gone", "missing.png") + Content("a2", "a2.png") + "</playlist>");
+            File.WriteAllText(Path.Combine(folder, "right.xml"), "<playlist>" + Content("b1", "b1.png") +
+                Content("b2", "b2.png") + "</playlist>");
+
+            using (Player player = new Player(new string[0]))
+            {
+                player.startPlayer();
+                LayoutManager layout = player.layoutManager;
+                SlideShow left = (SlideShow)layout.getSlideShows()["left"];
+                SlideShow right = (SlideShow)layout.getSlideShows()["right"];
+
+                Assert.Equal(3, left.SlideList.Count);
+                Assert.Equal("a1", left.getCurrentSlide().getID());
+                Assert.Equal("b1", right.getCurrentSlide().getID());
+                Assert.Same(layout, right.Parent);
+                Assert.Equal(new Rectangle(layout.Width / 2, 0, layout.Width / 2, layout.Height), right.Bounds);
+
+                Wait(1500);
+                Assert.Equal("a2", left.getCurrentSlide().getID());
+                Assert.Equal("b2", right.getCurrentSlide().getID());
+
+                Wait(1000);
+                Assert.Equal("a1", left.getCurrentSlide().getID());
+                Assert.Equal("b1", right.getCurrentSlide().getID());
+            }
+        }
+
+        // A 2 s, 16x16 MPEG-4 clip.
+        private const string Clip = "AAAAHGZ0eXBpc29tAAACAGlzb21pc28ybXA0MQAAAAhmcmVlAAAAIG1kYXQAAAGzABAHAAABthY/GLG37wAAAbZrj5sAAAMnbW9vdgAAAGxtdmhkAAAAAAAAAAAAAAAAAAAD6AAAB9AAAQAAAQAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAABAAAAAAAAAAAAAAAAAABAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAgAAAnZ0cmFrAAAAXHRraGQAAAADAAAAAAAAAAAAAAABAAAAAAAAB9AAAAAAAAAAAAAAAAAAAAAAAAEAAAAAAAAAAAAAAAAAAAABAAAAAAAAAAAAAAAAAABAAAAAABAAAAAQAAAAAAAkZWR0cwAAABxlbHN0AAAAAAAAAAEAAAfQAAAAAAABAAAAAAHubWRpYQAAACBtZGhkAAAAAAAAAAAAAAAAAABAAAAAgABVxAAAAAAALWhkbHIAAAAAAAAAAHZpZGUAAAAAAAAAAAAAAABWaWRlb0hhbmRsZXIAAAABmW1pbmYAAAAUdm1oZAAAAAEAAAAAAAAAAAAAACRkaW5mAAAAHGRyZWYAAAAAAAAAAQAAAAx1cmwgAAAAAQAAAVlzdGJsAAAA2XN0c2QAAAAAAAAAAQAAAMltcDR2AAAAAAAAAAEAAAAAAAAAAAAAAAAAAAAAABAAEABIAAAASAAAAAAAAAABCkxhdmMgbXBlZzQAAAAAAAAAAAAAAAAAAAAAAAAAAAAAGP//AAAAT2VzZHMAAAAAA4CAgD4AAQAEgICAMCARAAAAAAMNQAAAAGAFgICAHgAAAbABAAABtYkTAAABAAAAASAAxI2IAA0AhAIUYwaAgIABAgAAABBwYXNwAAAAAQAAAAEAAAAUYnRydAAAAAAAAw1AAAAAYAAAABhzdHRzAAAAAAAAAAEAAAACAABAAAAAABRzdHNzAAAAAAAAAAEAAAABAAAAHHN0c2MAAAAAAAAAAQAAAAEAAAACAAAAAQAAABxzdHN6AAAAAAAAAAAAAAACAAAAEQAAAAcAAAAUc3RjbwAAAAAAAAABAAAALAAAAD11ZHRhAAAANW1ldGEAAAAAAAAAIWhkbHIAAAAAAAAAAG1kaXJhcHBsAAAAAAAAAAAAAAAACGlsc3Q=";
+
+        private const string MediaFields = "<field name=\"play_mode\">sequence</field><field name=\"video_play_duration\">slot_duration</field>" +
+            "<field name=\"loop\">false</field><field name=\"sound\">false</field><field name=\"volume\">0</field><field name=\"balance\">0</field><field name=\"scale\">exactfit</field>";
+
+        // Each family, from a playlist content through SlideFactory to the control that shows
+        // its file: the zone plays it (video and Flash through their stand-ins).
+        [Theory]
+        [InlineData("video", "video", "<field name=\"file\">t/clip.mp4</field><field name=\"video_play_duration\">video_length</field>", "VideoSlide")]
+        [InlineData("flash", "t_news", "<field name=\"title\">Hi</field>", "FlashSlide")]
+        [InlineData("html", "html", "<field name=\"html\">Hi</field>", "HtmlSlide")]
+        [InlineData("powerpoint", "powerpoint", "<field name=\"file\">t/a.ppt</field>", "PowerPointSlide")]
+        [InlineData("windows_media", "media_folder", "<field name=\"media_dir\">t</field>" + MediaFields, "MediaFolderSlide")]
+        [InlineData("windows_media", "screenfeed_rss_video", "<field name=\"rss_url\">RES/t/rss.xml</field>" + MediaFields, "MediaRssFeedSlide")]
+        [InlineData("flash", "youtube", "<field name=\"as3var_youtube_url\">http://127.0.0.1/v</field><field name=\"as3var_video_type\">mp4</field><field name=\"as3var_video_resolution\">360</field>", "YoutubeSlide")]
+        public void SlideFamilyPlaysItsFile(string type, string template, string fields, string slideClass)
+        {
+            string folder = ContentFolder();
+            string resources = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"));
+            string t = Path.Combine(resources, "t");
+            Directory.CreateDirectory(Path.Combine(t, "rss"));
+            Directory.CreateDirectory(Path.Combine(resources, "templates"));
+            Directory.CreateDirectory(Path.Combine(resources, "http_download"));
+            byte[] clip = Convert.FromBase64String(Clip);
+            File.WriteAllBytes(Path.Combine(t, "clip.mp4"), clip);
+            File.WriteAllBytes(Path.Combine(Path.Combine(t, "rss"), HTTPFileUtil.generateFileName("http://127.0.0.1/c.mp4")), clip);
+            File.WriteAllBytes(Path.Combine(Path.Combine(resources, "http_download"), HTTPFileUtil.generateFileName("http://127.0.0.1/v") + "360.mp4"), clip);
+            File.WriteAllText(Path.Combine(t, "rss.xml"), "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><item>" +
+                "<media:content url=\"http://127.0.0.1/c.mp4\" duration=\"2\"/></item></channel></rss>");
+            File.WriteAllText(Path.Combine(t, "a.ppt"), "ppt");
+            File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_as3_t_news.swf"), "FWS");
+            string playlist = Path.Combine(folder, "family.xml");
+            File.WriteAllText(playlist, "<playlist><content id=\"c\" template=\"" + template + "\" template_type=\"" + type +
+                "\" duration=\"5\">" + fields.Replace("RES/", resources + Path.DirectorySeparatorChar) + "</content></playlist>");
+
+            using (Player player = new Player(new string[0]))
+            using (SlideShow show = new SlideShow(playlist, "family", "", 0, 0, 320, 240, 0, "", player))
+            {
+                show.play(false);
+                Slide slide = show.getCurrentSlide();
+                Assert.NotNull(slide);
+                Assert.Equal(slideClass, slide.GetType().Name);
+                if (type == "video")
+                {
+                    // The clip's own length (2 s and the player's margin) replaces the slot.
+                    Assert.InRange(slide.getDuration(), 2000, 2500);
+                }
+            }
+        }
+
+        private static string Image(string id, string attributes)
+        {
+            return "<content id=\"" + id + "\" template=\"image\" template_type=\"image\" duration=\"1\" " + attributes + ">" +
+                "<field name=\"file\">a1.png</field></content>";
+        }
+
+        // One zone, "main", whose playlist holds these contents.
+        private static string OneZone(string contents)
+        {
+            string folder = ContentFolder();
+            File.WriteAllText(Path.Combine(folder, "site_layout.xml"), "<site_layout width=\"800\" height=\"600\">" +
+                "<zone name=\"main\" xpos=\"0\" ypos=\"0\" width=\"800\" height=\"600\"/></site_layout>");
+            File.WriteAllText(Path.Combine(folder, "main.xml"), "<playlist>" + contents + "</playlist>");
+            return folder;
+        }
+
+        // The player as sBramero reaches it: a WM_COPYDATA message to its window procedure.
+        private class CommandedPlayer : Player
+        {
+            public CommandedPlayer() : base(new string[0])
+            {
+            }
+
+            public void Command(string text)
+            {
+                AppUtil.COPYDATASTRUCT data = new AppUtil.COPYDATASTRUCT();
+                data.lpData = text;
+                data.cbData = text.Length + 1;
+                IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+                Marshal.StructureToPtr(data, pointer, false);
+                Message message = Message.Create(IntPtr.Zero, 74, IntPtr.Zero, pointer);
+                DefWndProc(ref message);
+                Marshal.DestroyStructure(pointer, typeof(AppUtil.COPYDATASTRUCT));
+                Marshal.FreeHGlobal(pointer);
+                Wait(200);
+            }
+        }
+
+        private static string HourMinute(int minutesFromNow)
+        {
+            return DateTime.Now.AddMinutes(minutesFromNow).ToString("HHmm");
+        }
+
+        // A content plays only inside its recurrence window and before its end time.
+        [Fact]
+        public void ContentsOutsideTheirTimeWindowAreNotShown()
+        {
+            string days = "BYDAY=SU,MO,TU,WE,TH,FR,SA;BYHOUR=";
+            OneZone(Image("outside", "rrule=\"" + days + HourMinute(120) + "/" + HourMinute(180) + "\"") +
+                Image("inside", "rrule=\"" + days + HourMinute(-60) + "/" + HourMinute(60) + "\"") +
+                Image("expired", "end_time=\"" + DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmm") + "\"") +
+                Image("always", ""));
+
+            using (Player player = new Player(new string[0]))
+            {
+                player.startPlayer();
+                SlideShow main = (SlideShow)player.layoutManager.getSlideShows()["main"];
+                Assert.Equal("inside", main.getCurrentSlide().getID());
+                main.forward();
+                Assert.Equal("always", main.getCurrentSlide().getID());
+                main.forward();
+                Assert.Equal("inside", main.getCurrentSlide().getID());
+            }
+        }
+
+        // sync_command@ticks on UDP 9050 restarts playback; a foreign or stale message does not.
+        [Fact]
+        public void SyncMessageRestartsPlayback()
+        {
+            OneZone(Image("a", ""));
+            Assert.True(XMLSettings.writeString("sync_command", "synctest"));
+            using (Player player = new Player(new string[0]))
+            using (UdpClient sender = new UdpClient())
+            {
+                IntPtr handle = player.Handle;
+                // The form's load makes the start delegate, and starts sBramero too: the test
+                // makes the delegate alone.
+                typeof(Player).GetField("delegateSingleThreadedStart", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player,
+                    Delegate.CreateDelegate(typeof(DelegateSingleThreadedStart), player,
+                        typeof(Player).GetMethod("singleThreadedStart", BindingFlags.NonPublic | BindingFlags.Instance)));
+                new BroadcastReceiver(player);
+                Wait(800);
+                foreach (string text in new string[] { "synctest@1", "other@" + DateTime.Now.Ticks })
+                {
+                    byte[] ignored = System.Text.Encoding.ASCII.GetBytes(text);
+                    sender.Send(ignored, ignored.Length, "127.0.0.1", 9050);
+                    Wait(500);
+                }
+                Assert.False(player.SELF_SYNC_DONE);
+                Assert.Null(player.layoutManager);
+
+                byte[] sync = System.Text.Encoding.ASCII.GetBytes("synctest@" + DateTime.Now.Ticks);
+                sender.Send(sync, sync.Length, "127.0.0.1", 9050);
+                for (int i = 0; i < 30 && player.layoutManager == null; i++)
+                    Wait(100);
+                Assert.True(player.SELF_SYNC_DONE);
+                Assert.NotNull(player.layoutManager);
+                SlideShow main = (SlideShow)player.layoutManager.getSlideShows()["main"];
+                Assert.NotNull(main);
+                Assert.Equal("a", main.getCurrentSlide().getID());
+            }
+        }
+
+        // sBramero's skip moves a zone on; a trigger plays the hidden layer's tagged content
+        // and stops the zone it names.
+        [Fact]
+        public void SkipAndTriggerCommandsChangeWhatPlays()
+        {
+            string folder = OneZone(Image("a", "") + Image("b", ""));
+            File.WriteAllText(Path.Combine(folder, "site_layout.xml"), "<site_layout width=\"800\" height=\"600\">" +
+                "<zone name=\"main\" xpos=\"0\" ypos=\"0\" width=\"800\" height=\"600\"/>" +
+                "<zone name=\"promo\" type=\"hidden\" xpos=\"0\" ypos=\"0\" width=\"800\" height=\"600\"/></site_layout>");
+            File.WriteAllText(Path.Combine(folder, "promo.xml"), "<playlist>" + Image("p1", "desc=\"other\"") + Image("p2", "desc=\"sale\"") + "</playlist>");
+
+            using (CommandedPlayer player = new CommandedPlayer())
+            {
+                player.startPlayer();
+                LayoutManager layout = player.layoutManager;
+                SlideShow main = (SlideShow)layout.getSlideShows()["main"];
+                Assert.Null(layout.hiddenLayerShow.getCurrentSlide());
+
+                player.Command("sBramero|skip|main|0");
+                Assert.Equal("b", main.getCurrentSlide().getID());
+
+                player.Command("sBramero|send_trigger_play_stop|main|sale|1||2|0|20|255|255|255|0|0|0|0");
+                Assert.Equal("p2", layout.hiddenLayerShow.getCurrentSlide().getID());
+                Assert.Null(main.getCurrentSlide());
+
+                player.Command("sBramero|exit_trigger|0");
+                Assert.Null(layout.hiddenLayerShow.currentTriggerInfo);
+                Assert.NotNull(main.getCurrentSlide());
+            }
+        }
+
+        private static bool ShownIn(Control parent, Control control)
+        {
+            // An unshown form reports its children hidden: the child's own state is read apart.
+            parent.Controls.Remove(control);
+            bool shown = control.Visible;
+            parent.Controls.Add(control);
+            return shown;
+        }
+
+        // A text overlay is drawn over the layout at the asked place, and taken away again.
+        [Fact]
+        public void TextOverlayIsShownAndHidden()
+        {
+            OneZone(Image("a", ""));
+            using (CommandedPlayer player = new CommandedPlayer())
+            {
+                player.startPlayer();
+                LayoutManager layout = player.layoutManager;
+                player.Command("sBramero|send_text_overlay||Hello overlay|2|1|20|255|255|0|0|0|0|5");
+                Label label = null;
+                foreach (Control control in layout.Controls)
+                {
+                    if (control is Label && control.Text == "Hello overlay")
+                        label = (Label)control;
+                }
+                Assert.NotNull(label);
+                Assert.Equal(Color.FromArgb(255, 255, 255, 0), label.ForeColor);
+                Assert.Equal(layout.Height - label.Height, label.Top);
+                Assert.True(ShownIn(layout, label));
+
+                player.Command("sBramero|exit_text_overlay");
+                Assert.False(ShownIn(layout, label));
+            }
+        }
+
+        // Standalone (sBramero.exe beside the player) with no valid key, the activation notice
+        // shows; no key is made.
+        [Fact]
+        public void PlayerWithoutKeyShowsActivationLabel()
+        {
+            OneZone(Image("a", ""));
+            Assert.True(File.Exists(Path.Combine(AppUtil.GetAppPath(), "sBramero.exe")));
+            using (Player player = new Player(new string[0]))
+            {
+                Assert.True(player.standAlone);
+                player.startPlayer();
+                Control label = player.Controls["labelActivation"];
+                Assert.True(ShownIn(player, label));
+                Assert.StartsWith("Your", label.Text);
+            }
+        }
+
+        // A scroller template with external_scroller on plays in BrameroScroller.exe, started
+        // from the player's folder and ended with the slide.
+        [Fact]
+        public void ExternalScrollerRunsInItsOwnProgram()
+        {
+            string folder = ContentFolder();
+            string templates = Path.Combine(Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root")), "templates");
+            Directory.CreateDirectory(templates);
+            File.WriteAllText(Path.Combine(templates, "template_as3_t_scroller.swf"), "FWS");
+            string playlist = Path.Combine(folder, "ticker.xml");
+            File.WriteAllText(playlist, "<playlist><content id=\"s\" template=\"t_scroller\" template_type=\"flash\" duration=\"5\">" +
+                "<field name=\"text\">News</field></content></playlist>");
+
+            using (Player player = new Player(new string[0]))
+            {
+                player.EXTERNALSCROLLER = true;
+                using (SlideShow show = new SlideShow(playlist, "ticker", "", 0, 0, 320, 40, 0, "", player))
+                {
+                    show.play(false);
+                    Assert.Equal("FlashScrollerSlide", show.getCurrentSlide().GetType().Name);
+                    Assert.True(AppUtil.isAppRunning("BrameroScroller"));
+                    show.stop();
+                }
+                Assert.False(AppUtil.isAppRunning("BrameroScroller"));
+            }
+        }
+    }
+}
