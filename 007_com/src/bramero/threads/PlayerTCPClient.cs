@@ -2917,7 +2917,7 @@ namespace com.bramero.threads
                         fileName = "update.zip";
                         break;
                     case FILE6:
-                        dirPath = AppUtil.GetAppPath() + "rs232\\";
+                        dirPath = AppUtil.GetAppPath() + "rs232/";
                         fileName = file_name;
                         break;
                 }
