@@ -138,6 +138,38 @@ namespace Bramero.Tests
             }
         }
 
+        private static Control Find(Control parent, Type type)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                Control found = type.IsInstanceOfType(child) ? child : Find(child, type);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        // An image keeps its aspect ("proportional", the default) or its own size ("no_scale"),
+        // centred in the zone; "exactfit" fills it.
+        [Theory]
+        [InlineData("", 67, 0, 266, 200)]
+        [InlineData("false", 180, 85, 40, 30)]
+        [InlineData("true", 0, 0, 400, 200)]
+        public void ImageIsScaledAsItsContentAsks(string scale, int x, int y, int width, int height)
+        {
+            string folder = ContentFolder();
+            string playlist = Path.Combine(folder, "scaled.xml");
+            File.WriteAllText(playlist, "<playlist><content id=\"i\" template=\"image\" template_type=\"image\" duration=\"5\">" +
+                "<field name=\"file\">a1.png</field><field name=\"scale\">" + scale + "</field></content></playlist>");
+            using (Player player = new Player(new string[0]))
+            using (SlideShow show = new SlideShow(playlist, "scaled", "", 0, 0, 400, 200, 0, "", player))
+            {
+                show.play(false);
+                Control image = Find(show, typeof(com.bramero.playControls.ImageControl));
+                Assert.Equal(new Rectangle(x, y, width, height), image.Bounds);
+            }
+        }
+
         private static string Image(string id, string attributes)
         {
             return "<content id=\"" + id + "\" template=\"image\" template_type=\"image\" duration=\"1\" " + attributes + ">" +
