@@ -58,11 +58,12 @@ namespace com.bramero.util
 					string timezone = XMLSettings.readString("timezone");
 					int gmt_offset = int.Parse(s_gmt_offset);
 					bool is_daylight_saving = XMLSettings.readBool("daylight_saving");
-					// Every OS version goes through TimeZoneInformation.
+					// OS major version below 6 goes through TimeZoneInformation, later versions
+					// through TimeZoneControl.
 					if(AppUtil.getOSInfo() < 6){
 						TimeZoneInformation.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
 					}else{
-						TimeZoneInformation.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
+						TimeZoneControl.SetTimeZone(timezone, gmt_offset, is_daylight_saving);
 					}
 				}
 				return true;

@@ -43,17 +43,25 @@ namespace com.bramero.util
 			return exitWindows(EWX_SHUTDOWN | EWX_POWEROFF | EWX_FORCE, "shutdown");
 		}
 
+		/// <summary>
+		/// Takes a privilege (by its Windows name) for this process's token.
+		/// </summary>
+		internal static void enablePrivilege(string privilege)
+		{
+			IntPtr token = IntPtr.Zero;
+			OpenProcessToken(Process.GetCurrentProcess().Handle, TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref token);
+			TOKEN_PRIVILEGES tp = new TOKEN_PRIVILEGES();
+			tp.PrivilegeCount = 1;
+			tp.Privileges.Attributes = SE_PRIVILEGE_ENABLED;
+			LookupPrivilegeValue(null, privilege, ref tp.Privileges.pLuid);
+			AdjustTokenPrivileges(token, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+		}
+
 		private static bool exitWindows(int flags, string action)
 		{
 			try
 			{
-				IntPtr token = IntPtr.Zero;
-				OpenProcessToken(Process.GetCurrentProcess().Handle, TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref token);
-				TOKEN_PRIVILEGES tp = new TOKEN_PRIVILEGES();
-				tp.PrivilegeCount = 1;
-				tp.Privileges.Attributes = SE_PRIVILEGE_ENABLED;
-				LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Privileges.pLuid);
-				AdjustTokenPrivileges(token, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
+				enablePrivilege(SE_SHUTDOWN_NAME);
 				bool done = ExitWindowsEx(flags, 0);
 				Logger.info("[SystemUtil]" + action + ": " + done);
 				return done;

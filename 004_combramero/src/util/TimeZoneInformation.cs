@@ -82,7 +82,7 @@ namespace com.bramero.util
         }
 
 
-        private static TimeZoneInformation GetTimeZoneFromCode(string timezoneCode)
+        internal static TimeZoneInformation GetTimeZoneFromCode(string timezoneCode)
         {
             if (timezoneCode == null)
             {
@@ -181,7 +181,7 @@ namespace com.bramero.util
         /// yields "(GMT-05" and 10 yields "(GMT+10". The prefix therefore matches every minute
         /// variant of that hour, and an offset of 0 yields "(GMT)".
         /// </summary>
-        private static TimeZoneInformation GetTimeZoneFormGmtOffset(int gmtOffset, bool daylightSaving)
+        internal static TimeZoneInformation GetTimeZoneFormGmtOffset(int gmtOffset, bool daylightSaving)
         {
             string strGMT = "(GMT";
 
