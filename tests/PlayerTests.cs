@@ -93,17 +93,33 @@ namespace Bramero.Tests
         private const string MediaFields = "<field name=\"play_mode\">sequence</field><field name=\"video_play_duration\">slot_duration</field>" +
             "<field name=\"loop\">false</field><field name=\"sound\">false</field><field name=\"volume\">0</field><field name=\"balance\">0</field><field name=\"scale\">exactfit</field>";
 
+        // The file that the zone's video control (the DirectX one of video_mode) or else its
+        // image control was handed.
+        private static string PlayedFile(SlideShow show)
+        {
+            Control video = Find(show, typeof(com.bramero.playControls.VideoControls.DirectXVideoControl));
+            if (video != null && ((com.bramero.playControls.VideoControl)video.Parent).IsPlaying)
+                return (string)video.GetType().GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video);
+            Control image = Find(show, typeof(com.bramero.playControls.ImageControl));
+            return image == null ? null : ((com.bramero.playControls.ImageControl)image).ImagePath;
+        }
+
         // Each family, from a playlist content through SlideFactory to the control that shows
-        // its file: the zone plays it (video and Flash through their stand-ins).
+        // its file: the zone plays it (video and Flash through their stand-ins). Where given,
+        // the played file (a video is played from a copy beside it) starts with that path under
+        // the resource folder: an http media field plays the file sBramero downloaded for it.
         [Theory]
-        [InlineData("video", "video", "<field name=\"file\">t/clip.mp4</field><field name=\"video_play_duration\">video_length</field>", "VideoSlide")]
-        [InlineData("flash", "t_news", "<field name=\"title\">Hi</field>", "FlashSlide")]
-        [InlineData("html", "html", "<field name=\"html\">Hi</field>", "HtmlSlide")]
-        [InlineData("powerpoint", "powerpoint", "<field name=\"file\">t/a.ppt</field>", "PowerPointSlide")]
-        [InlineData("windows_media", "media_folder", "<field name=\"media_dir\">t</field>" + MediaFields, "MediaFolderSlide")]
-        [InlineData("windows_media", "screenfeed_rss_video", "<field name=\"rss_url\">RES/t/rss.xml</field>" + MediaFields, "MediaRssFeedSlide")]
-        [InlineData("flash", "youtube", "<field name=\"as3var_youtube_url\">http://127.0.0.1/v</field><field name=\"as3var_video_type\">mp4</field><field name=\"as3var_video_resolution\">360</field>", "YoutubeSlide")]
-        public void SlideFamilyPlaysItsFile(string type, string template, string fields, string slideClass)
+        [InlineData("video", "video", "<field name=\"file\">t/clip.mp4</field><field name=\"video_play_duration\">video_length</field>", "VideoSlide", "t/clip")]
+        [InlineData("vlc", "vlc", "<field name=\"file\" type=\"media\">t/clip.mp4</field>", "VLCSlide", "t/clip")]
+        [InlineData("windows_media", "media_list", "<field name=\"file1\" type=\"media\">t/clip.mp4</field><field name=\"file2\" type=\"media\">a1.png</field>" + MediaFields, "MediaListSlide", "t/clip")]
+        [InlineData("image", "image", "<field name=\"file\" type=\"media\">http://127.0.0.1:8099/img.png</field>", "ImageSlide", "http_download/127.0.0.1_8099_img.png")]
+        [InlineData("flash", "t_news", "<field name=\"title\">Hi</field>", "FlashSlide", "")]
+        [InlineData("html", "html", "<field name=\"html\">Hi</field>", "HtmlSlide", "")]
+        [InlineData("powerpoint", "powerpoint", "<field name=\"file\">t/a.ppt</field>", "PowerPointSlide", "")]
+        [InlineData("windows_media", "media_folder", "<field name=\"media_dir\">t</field>" + MediaFields, "MediaFolderSlide", "")]
+        [InlineData("windows_media", "screenfeed_rss_video", "<field name=\"rss_url\">RES/t/rss.xml</field>" + MediaFields, "MediaRssFeedSlide", "")]
+        [InlineData("flash", "youtube", "<field name=\"as3var_youtube_url\">http://127.0.0.1/v</field><field name=\"as3var_video_type\">mp4</field><field name=\"as3var_video_resolution\">360</field>", "YoutubeSlide", "")]
+        public void SlideFamilyPlaysItsFile(string type, string template, string fields, string slideClass, string played)
         {
             string folder = ContentFolder();
             string resources = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"));
@@ -117,6 +133,7 @@ namespace Bramero.Tests
             File.WriteAllBytes(Path.Combine(Path.Combine(resources, "http_download"), HTTPFileUtil.generateFileName("http://127.0.0.1/v") + "360.mp4"), clip);
             File.WriteAllText(Path.Combine(t, "rss.xml"), "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><item>" +
                 "<media:content url=\"http://127.0.0.1/c.mp4\" duration=\"2\"/></item></channel></rss>");
+            File.Copy(Path.Combine(resources, "a1.png"), Path.Combine(Path.Combine(resources, "http_download"), "127.0.0.1_8099_img.png"), true);
             File.WriteAllText(Path.Combine(t, "a.ppt"), "ppt");
             File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_as3_t_news.swf"), "FWS");
             string playlist = Path.Combine(folder, "family.xml");
@@ -135,6 +152,8 @@ namespace Bramero.Tests
                     // The clip's own length (2 s and the player's margin) replaces the slot.
                     Assert.InRange(slide.getDuration(), 2000, 2500);
                 }
+                if (played != "")
+                    Assert.StartsWith(Path.Combine(resources, played), PlayedFile(show));
             }
         }
 
@@ -167,6 +186,29 @@ namespace Bramero.Tests
                 show.play(false);
                 Control image = Find(show, typeof(com.bramero.playControls.ImageControl));
                 Assert.Equal(new Rectangle(x, y, width, height), image.Bounds);
+            }
+        }
+
+        // A zoomed image grows steadily over its slot to (1 + zoom percent) times its size,
+        // keeping the zoom point (x 100 of the shown image, y its centre) where it is.
+        [Fact]
+        public void ZoomedImageGrowsOverItsSlot()
+        {
+            string folder = ContentFolder();
+            string playlist = Path.Combine(folder, "zoomed.xml");
+            File.WriteAllText(playlist, "<playlist><content id=\"z\" template=\"image\" template_type=\"image\" duration=\"1\">" +
+                "<field name=\"file\">a1.png</field><field name=\"scale\">exactfit</field><field name=\"zoomType\">in</field>" +
+                "<field name=\"zoomPercent\">50</field><field name=\"zoomX\">100</field></content></playlist>");
+            using (Player player = new Player(new string[0]))
+            using (SlideShow show = new SlideShow(playlist, "zoomed", "", 0, 0, 400, 200, 0, "", player))
+            {
+                show.play(false);
+                Control image = Find(show, typeof(com.bramero.playControls.ImageControl));
+                Assert.Equal(new Rectangle(0, 0, 400, 200), image.Bounds);
+                Wait(500);
+                Assert.InRange(image.Width, 410, 590);
+                Wait(800);
+                Assert.Equal(new Rectangle(-50, -50, 600, 300), image.Bounds);
             }
         }
 

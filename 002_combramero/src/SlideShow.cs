@@ -15,7 +15,7 @@ namespace com.bramero
 	/// One zone of the layout. It reads the zone's playlist, makes each content into a slide
 	/// through SlideFactory, and plays the valid ones in turn, each for its duration, showing
 	/// their files through FormControls (image, flash, browser, ppt, external_exe) or
-	/// VideoControl (video). The zone type marks alert, event, menu, hidden, trigger and slave
+	/// VideoControl (video, vlc). The zone type marks alert, event, menu, hidden, trigger and slave
 	/// layers.
 	/// </summary>
 	public class SlideShow : UserControl
@@ -504,33 +504,20 @@ namespace com.bramero
 
 		public bool playFile(string type, ArrayList args)
 		{
-			if (type == "video")
+			// VLC contents play through the video control, as videos do.
+			if (type == "video" || type == "vlc")
 			{
 				formControls.Visible = false;
 				return getVideoControl().playVideo(args);
 			}
 			if (videoControl != null)
 				videoControl.Visible = false;
-			if (type == "vlc")
-				return formControls.play("external_exe", vlcArgs(args));
 			return formControls.play(type, args);
-		}
-
-		/// <summary>
-		/// VLC plays in its own program, BrameroVLC, like the other external players: it is
-		/// handed the clip's arguments (file, scale, loop, sound, volume, balance).
-		/// </summary>
-		private static ArrayList vlcArgs(ArrayList args)
-		{
-			ArrayList exeArgs = new ArrayList();
-			exeArgs.Add("BrameroVLC");
-			exeArgs.Add(string.Join(" ", (string[])args.ToArray(typeof(string))));
-			return exeArgs;
 		}
 
 		public void stopFile(string type)
 		{
-			if (type == "video")
+			if (type == "video" || type == "vlc")
 			{
 				if (videoControl != null)
 				{
@@ -539,7 +526,7 @@ namespace com.bramero
 				}
 				return;
 			}
-			formControls.stop(type == "vlc" ? "external_exe" : type);
+			formControls.stop(type);
 		}
 
 		public bool loadNextFile(string type, ArrayList args)

@@ -11,7 +11,8 @@ namespace com.bramero.slides
 	/// One content of a zone's playlist, in the shape ContentUtil.GetContentFromXMLNode reads:
 	/// a content element whose attributes give id, template, template_type, duration (seconds),
 	/// fullscreen, start_time/end_time (yyyyMMddHHmm) and rrule, and whose field children give
-	/// name/value pairs. Subclasses show their file through slideShow.playFile and stopFile; the
+	/// name/value pairs; a media field's http address becomes the file that sBramero downloaded
+	/// for it, and fileInfoList holds each media file's full path. Subclasses show their file through slideShow.playFile and stopFile; the
 	/// slide show calls them through initSlide, playSlide, stopSlide and pauseSlide.
 	/// </summary>
 	public abstract class Slide
@@ -70,17 +71,22 @@ namespace com.bramero.slides
 				if (field == null || field.Name != "field")
 					continue;
 				string name = field.GetAttribute("name");
-				fields[name] = field.InnerText;
-				fieldOrderList.Add(name);
-
+				string value = field.InnerText;
 				string type = field.GetAttribute("type");
 				if (string.IsNullOrEmpty(type))
 					type = field.GetAttribute("content_type");
-				if (type.ToLower() == "media" && field.InnerText.Length > 0)
+				bool media = type.ToLower() == "media" && value.Length > 0;
+				// sBramero stores an http media file in http_download, named from its address.
+				if (media && value.StartsWith("http"))
+					value = Path.Combine("http_download", HTTPFileUtil.generateFileName(value));
+				fields[name] = value;
+				fieldOrderList.Add(name);
+
+				if (media)
 				{
 					BrameroFileInfo info = new BrameroFileInfo();
 					info.FileName = name;
-					info.FilePath = field.InnerText;
+					info.FilePath = Path.Combine(getResourcePath(), value);
 					if (field.GetAttribute("file_size").Length > 0)
 						info.setFileSize(field.GetAttribute("file_size"));
 					fileInfoList.Add(info);

@@ -56,7 +56,7 @@ namespace com.bramero.slides
 					volume = int.Parse(v);
 				v = (string)fields["balance"];
 				if (!string.IsNullOrEmpty(v))
-					balance = int.Parse(v);
+					balance = int.Parse(v) * 1000;//balance int: -1000 ==> 1000
 				videoPlayDuration = (string)fields["video_play_duration"];
 				videoDuration = VideoInformation.getVideoDuration(videoPath);
 			}
