@@ -88,6 +88,27 @@ namespace Bramero.Tests
             }
         }
 
+        // A media file lands in the temp cache's MediaAssets, which publish copies into the cache.
+        [Fact]
+        public void MediaFileLandsInTheTempMediaAssets()
+        {
+            byte[] content = { 0x89, 0x50, 0x4E, 0x47 };
+            string path = Path.GetFullPath(AppUtil.GetAppPath() + "player_tmp_resources/MediaAssets/pushed.png");
+            try
+            {
+                Assert.Equal(0, Ask(9, FileInfo(4, content.Length, "pushed.png"))[7]);
+                Assert.Equal(1, Ask(10, new byte[] { 1, 0x89, 0x50, 0x4E, 0x47 })[7]);
+                Assert.Equal(0, Ask(10, new byte[] { 0 })[7]);
+                Assert.Equal(content, File.ReadAllBytes(path));
+
+                Assert.Equal(1, Ask(9, FileInfo(4, 3, "../x"))[7]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void FrameShorterThanItsLengthIsAskedForAgain()
         {

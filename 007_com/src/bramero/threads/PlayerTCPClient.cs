@@ -2898,12 +2898,12 @@ namespace com.bramero.threads
                         fileName = file_name;
                         break;
                     case FILE3:
-                        dirPath = CACHE_TEMP + "\\templates\\";
+                        dirPath = CACHE_TEMP + "templates/";
                         fileName = file_name;
                         break;
                     case FILE4:
-                        dirPath = CACHE_TEMP + "\\MediaAssets\\";
-                        xmlPath = CACHE_ROOT + "\\MediaAssets\\";
+                        dirPath = CACHE_TEMP + "MediaAssets/";
+                        xmlPath = CACHE_ROOT + "MediaAssets/";
                         fileName = file_name;
                         //check file first 
                         String oldFile = xmlPath + file_name;
