@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using com.bramero.feeds;
 using com.bramero.forms;
 using com.bramero.objects;
@@ -297,6 +298,45 @@ namespace Bramero.Tests
                 Directory.Delete(source, true);
                 Directory.Delete(dir, true);
             }
+        }
+    }
+}
+
+namespace Bramero.Tests
+{
+    // The tray's Change Language menu, built from languages/ beside the program.
+    public class ServerLanguageTests
+    {
+        [Fact]
+        public void ChoosingAnotherLanguageRebuildsTheTrayMenuInIt()
+        {
+            string before = LanguageUtil.GetLanguageCode(0);
+            LanguageUtil.WriteActivateKeyReg("en", 0);
+            sBramero form = new sBramero(new string[0]);
+            try
+            {
+                typeof(sBramero).GetMethod("SetLanguage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                ToolStripMenuItem change = Item(form, "changeToolStripMenuItem");
+                Assert.Equal(2, change.DropDownItems.Count);
+                Assert.Equal("English(United States)", change.DropDownItems[0].Text);
+                Assert.True(((ToolStripMenuItem)change.DropDownItems[0]).Checked);
+
+                change.DropDownItems[1].PerformClick();
+                Assert.Equal("fr", LanguageUtil.GetLanguageCode(0));
+                Assert.True(((ToolStripMenuItem)change.DropDownItems[1]).Checked);
+                Assert.Equal("Changer de langue", change.Text);
+                Assert.Equal("Quitter", Item(form, "closeToolStripMenuItem").Text);
+            }
+            finally
+            {
+                LanguageUtil.WriteActivateKeyReg(before, 0);
+                form.Dispose();
+            }
+        }
+
+        private static ToolStripMenuItem Item(sBramero form, string name)
+        {
+            return (ToolStripMenuItem)typeof(sBramero).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Xml;
 using Microsoft.Win32;
 using com.bramero.logging;
@@ -8,20 +9,20 @@ using com.bramero.objects;
 namespace com.bramero.util
 {
 	/// <summary>
-	/// Screen texts by language. languages\language_list.xml lists the languages
-	/// (&lt;language code name desc/&gt;); languages\&lt;code&gt;\&lt;file&gt; holds a screens file of
+	/// Screen texts by language. languages/language_list.xml lists the languages
+	/// (&lt;language code name desc/&gt;); languages/&lt;code&gt;/&lt;file&gt; holds a screens file of
 	/// &lt;page name&gt; elements whose &lt;control name&gt; elements give the texts. The chosen code
 	/// is kept in the registry beside the activation key. Missing files leave the English texts.
 	/// </summary>
 	public class LanguageUtil
 	{
-		private static string LanguageDirPath = "languages\\";
+		private static string LanguageDirPath = "languages";
 
 		/// <param name="mode">0:player; 1: publisher</param>
 		public static ArrayList GetControlTextList(string fileName, int mode)
 		{
 			ArrayList pages = new ArrayList();
-			XmlDocument doc = Load(LanguageDirPath + GetLanguageCode(mode) + "\\" + fileName);
+			XmlDocument doc = Load(Path.Combine(LanguageDirPath, GetLanguageCode(mode), fileName));
 			if (doc == null) return pages;
 			foreach (XmlElement page_element in doc.GetElementsByTagName("page"))
 			{
@@ -38,7 +39,7 @@ namespace com.bramero.util
 		public static ArrayList GetLanguageList()
 		{
 			ArrayList list = new ArrayList();
-			XmlDocument doc = Load(LanguageDirPath + "language_list.xml");
+			XmlDocument doc = Load(Path.Combine(LanguageDirPath, "language_list.xml"));
 			if (doc == null) return list;
 			foreach (XmlElement e in doc.GetElementsByTagName("language"))
 			{
