@@ -93,13 +93,16 @@ namespace Bramero.Tests
         private const string MediaFields = "<field name=\"play_mode\">sequence</field><field name=\"video_play_duration\">slot_duration</field>" +
             "<field name=\"loop\">false</field><field name=\"sound\">false</field><field name=\"volume\">0</field><field name=\"balance\">0</field><field name=\"scale\">exactfit</field>";
 
-        // The file that the zone's video control (the DirectX one of video_mode) or else its
-        // image control was handed.
+        // The file that the zone's video control (the DirectX one of video_mode), else its Flash
+        // control, else its image control was handed.
         private static string PlayedFile(SlideShow show)
         {
             Control video = Find(show, typeof(com.bramero.playControls.VideoControls.DirectXVideoControl));
             if (video != null && ((com.bramero.playControls.VideoControl)video.Parent).IsPlaying)
                 return (string)video.GetType().GetField("url", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(video);
+            Control flash = Find(show, typeof(AxShockwaveFlashObjects.AxShockwaveFlash));
+            if (flash != null)
+                return ((AxShockwaveFlashObjects.AxShockwaveFlash)flash).Movie;
             Control image = Find(show, typeof(com.bramero.playControls.ImageControl));
             return image == null ? null : ((com.bramero.playControls.ImageControl)image).ImagePath;
         }
@@ -113,6 +116,7 @@ namespace Bramero.Tests
         [InlineData("vlc", "vlc", "<field name=\"file\" type=\"media\">t/clip.mp4</field>", "VLCSlide", "t/clip")]
         [InlineData("windows_media", "media_list", "<field name=\"file1\" type=\"media\">t/clip.mp4</field><field name=\"file2\" type=\"media\">a1.png</field>" + MediaFields, "MediaListSlide", "t/clip")]
         [InlineData("image", "image", "<field name=\"file\" type=\"media\">http://127.0.0.1:8099/img.png</field>", "ImageSlide", "http_download/127.0.0.1_8099_img.png")]
+        [InlineData("windows_media", "media_list", "<field name=\"file1\" type=\"media\">t/clip.flv</field>" + MediaFields, "MediaListSlide", "templates/template_flv_slide.swf")]
         [InlineData("flash", "t_news", "<field name=\"title\">Hi</field>", "FlashSlide", "")]
         [InlineData("html", "html", "<field name=\"html\">Hi</field>", "HtmlSlide", "")]
         [InlineData("powerpoint", "powerpoint", "<field name=\"file\">t/a.ppt</field>", "PowerPointSlide", "")]
@@ -135,6 +139,8 @@ namespace Bramero.Tests
                 "<media:content url=\"http://127.0.0.1/c.mp4\" duration=\"2\"/></item></channel></rss>");
             File.Copy(Path.Combine(resources, "a1.png"), Path.Combine(Path.Combine(resources, "http_download"), "127.0.0.1_8099_img.png"), true);
             File.WriteAllText(Path.Combine(t, "a.ppt"), "ppt");
+            File.WriteAllText(Path.Combine(t, "clip.flv"), "FLV");
+            File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_flv_slide.swf"), "FWS");
             File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_as3_t_news.swf"), "FWS");
             string playlist = Path.Combine(folder, "family.xml");
             File.WriteAllText(playlist, "<playlist><content id=\"c\" template=\"" + template + "\" template_type=\"" + type +

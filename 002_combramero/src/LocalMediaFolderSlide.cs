@@ -390,7 +390,7 @@ namespace com.bramero
                     {
                         Base = getResourcePath();
                         FlashVars = getFlashVars();
-                        filePath = getResourcePath() + "\\templates\\template_flv_slide.swf";
+                        filePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_flv_slide.swf");
                     }
                 }
             }

@@ -250,7 +250,7 @@ namespace com.bramero
                     {
                         Base = getResourcePath();
                         FlashVars = getFlashVars();
-                        filePath = getResourcePath() + "\\templates\\template_flv_slide.swf";
+                        filePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_flv_slide.swf");
                     }
                 }
             }

@@ -34,7 +34,7 @@ namespace com.bramero.slides
 			// against the resource folder.
 			if (defaultImage != null && defaultImage != "" && defaultImage.IndexOf(":") != 1 && defaultImage.IndexOf("\\") != 0)
 			{
-				defaultImage = getResourcePath() + "\\" + defaultImage;
+				defaultImage = Path.Combine(getResourcePath(), defaultImage);
 			}
 			if (defaultImage == null)
 			{

@@ -512,7 +512,7 @@ namespace com.bramero.slides
 					// Must run before filePath is replaced, because getFlashVars reads
 					// playedFilePath, which still holds the FLV path.
 					FlashVars =getFlashVars();
-                    filePath = getResourcePath()+@"\templates\template_flv_slide.swf";
+                    filePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_flv_slide.swf");
 				}
 			}
 		}

@@ -384,7 +384,7 @@ namespace com.bramero.slides
                     FlashVars = getFlashVars();
 
                     // run the Flash FLV Display Component wrapper
-                    filePath = base.getResourcePath() + "\\templates\\template_flv_slide.swf";
+                    filePath = Path.Combine(Path.Combine(base.getResourcePath(), "templates"), "template_flv_slide.swf");
                 }                
             }
         }

@@ -399,7 +399,7 @@ namespace com.bramero.slides
 				{
 					Base= getResourcePath();
 					FlashVars=getFlashVars();
-					filePath = getResourcePath() + "\\templates\\template_flv_slide.swf";
+					filePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_flv_slide.swf");
 				}
 			}
 		}

@@ -510,7 +510,7 @@ namespace com.bramero.slides
                     Base = getResourcePath();
                     FlashVars = getFlashVars();
 
-                    nextFilePath = getResourcePath() + "\\templates\\template_flv_slide.swf";
+                    nextFilePath = Path.Combine(Path.Combine(getResourcePath(), "templates"), "template_flv_slide.swf");
                 }
             }
 	}

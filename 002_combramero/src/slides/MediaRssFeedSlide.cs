@@ -530,7 +530,7 @@ namespace com.bramero.slides
 					// use HTML page to play flv
 					Base = this.getResourcePath();
 					FlashVars = "";
-					filePath = this.getResourcePath() + "\\templates\\template_flv_slide.swf";
+					filePath = Path.Combine(Path.Combine(this.getResourcePath(), "templates"), "template_flv_slide.swf");
 				}
 			}
 		}

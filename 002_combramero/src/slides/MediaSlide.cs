@@ -318,7 +318,7 @@ namespace com.bramero.slides
                     Base = base.getResourcePath();
                     FlashVars = getFlashVars();
                     // run the Flash FLV Display Component
-                    filePath = base.getResourcePath() + "\\templates\\template_flv_slide.swf";
+                    filePath = Path.Combine(Path.Combine(base.getResourcePath(), "templates"), "template_flv_slide.swf");
                 }                
             }
         }
