@@ -12,8 +12,9 @@ namespace com.bramero.slides
 	/// a content element whose attributes give id, template, template_type, duration (seconds),
 	/// fullscreen, start_time/end_time (yyyyMMddHHmm) and rrule, and whose field children give
 	/// name/value pairs; a media field's http address becomes the file that sBramero downloaded
-	/// for it, and fileInfoList holds each media file's full path. Subclasses show their file through slideShow.playFile and stopFile; the
-	/// slide show calls them through initSlide, playSlide, stopSlide and pauseSlide.
+	/// for it, and fileInfoList holds each media file's full path. Subclasses show their file
+	/// through slideShow.playFile and stopFile; the slide show calls them through initSlide,
+	/// playSlide, stopSlide and pauseSlide.
 	/// </summary>
 	public abstract class Slide
 	{
@@ -65,6 +66,7 @@ namespace com.bramero.slides
 			startTime = parseTime(config.GetAttribute("start_time"), DateTime.MinValue);
 			endTime = parseTime(config.GetAttribute("end_time"), DateTime.MaxValue);
 
+			string resourcePath = null;
 			foreach (XmlNode node in config.ChildNodes)
 			{
 				XmlElement field = node as XmlElement;
@@ -84,9 +86,11 @@ namespace com.bramero.slides
 
 				if (media)
 				{
+					if (resourcePath == null)
+						resourcePath = getResourcePath();
 					BrameroFileInfo info = new BrameroFileInfo();
 					info.FileName = name;
-					info.FilePath = Path.Combine(getResourcePath(), value);
+					info.FilePath = Path.Combine(resourcePath, value);
 					if (field.GetAttribute("file_size").Length > 0)
 						info.setFileSize(field.GetAttribute("file_size"));
 					fileInfoList.Add(info);
