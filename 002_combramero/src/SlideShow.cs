@@ -290,9 +290,7 @@ namespace com.bramero
 			{
 				int index = start < 0 ? i - 1 : (start + i) % count;
 				Slide slide = (Slide)AllSlides[SlideList[index]];
-				if (currentTriggerInfo != null && !isValidSlide(slide, 0, currentTriggerInfo.Tag, currentTriggerInfo.ContentIDList))
-					continue;
-				if (isValidSlide(slide, 0, "", ""))
+				if (currentTriggerInfo == null ? isValidSlide(slide, 0, "", "") : isValidSlide(slide, 0, currentTriggerInfo.Tag, currentTriggerInfo.ContentIDList))
 				{
 					if (currentTriggerInfo != null && !countTriggerLoop(index))
 						return;

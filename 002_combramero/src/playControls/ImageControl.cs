@@ -66,8 +66,9 @@ namespace com.bramero.playControls
                     float y = float.Parse((string)args[6]);
                     zoomPoint = new PointF(x < 0 ? zoomStart.Width / 2f : x, y < 0 ? zoomStart.Height / 2f : y);
                 }
+                // Setting the path plays the image.
                 ImagePath = (string)args[0];
-                bool played = playImage();
+                bool played = !BadFile;
                 if (played && zoomPercent > 0 && zoomDuration > 0)
                 {
                     zoomStartedAt = DateTime.Now;

@@ -30,6 +30,13 @@ namespace com.bramero.playControls
             }
         }
 
+        // What the last playImage found: true when the file could not be shown.
+        public bool BadFile
+        {
+            get
+            { return badFile; }
+        }
+
         public TransparentImageControl()
         {
             InitializeComponent();

@@ -18,7 +18,6 @@ namespace com.bramero.slides
 		protected string moviePath;
 		protected string Base = "";
 		protected string FlashVars = "";
-		protected bool badFile = false;
 
 		public FlashSlide(XmlElement config, int w, int h, Player player, SlideShow ss) : base(config, w, h, player, ss)
 		{
@@ -34,9 +33,8 @@ namespace com.bramero.slides
 			if (!File.Exists(moviePath))
 			{
 				Logger.warning("[FlashSlide]movie not found: " + moviePath);
-				badFile = true;
+				BadSlide = true;
 			}
-			BadSlide = badFile;
 		}
 
 		protected override void init()
@@ -46,13 +44,13 @@ namespace com.bramero.slides
 		}
 
 		/// <summary>
-		/// url (the resource folder), plkey (the player's licence), the zone size, then each
+		/// url (the resource folder, Base), plkey (the player's licence), the zone size, then each
 		/// field as name=value.
 		/// </summary>
 		protected string getFlashVars()
 		{
 			StringBuilder sb = new StringBuilder();
-			sb.Append("url=" + HttpUtility.UrlEncode(getResourcePath() + Path.DirectorySeparatorChar));
+			sb.Append("url=" + HttpUtility.UrlEncode(Base + Path.DirectorySeparatorChar));
 			sb.Append("&plkey=" + HttpUtility.UrlEncode(player.LICENSE));
 			sb.Append("&zwidth=" + slideShow.Width);
 			sb.Append("&zheight=" + slideShow.Height);
@@ -96,11 +94,6 @@ namespace com.bramero.slides
 		protected override string pause()
 		{
 			return null;
-		}
-
-		public override int getDuration()
-		{
-			return badFile ? 0 : duration;
 		}
 	}
 }

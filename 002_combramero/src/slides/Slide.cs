@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Xml;
+using com.bramero.objects;
 using com.bramero.util;
 using com.bramero.logging;
 
@@ -63,8 +64,8 @@ namespace com.bramero.slides
 			{
 				duration = 0;
 			}
-			startTime = parseTime(config.GetAttribute("start_time"), DateTime.MinValue);
-			endTime = parseTime(config.GetAttribute("end_time"), DateTime.MaxValue);
+			startTime = ContentInfor.ParseTime(config.GetAttribute("start_time"), DateTime.MinValue);
+			endTime = ContentInfor.ParseTime(config.GetAttribute("end_time"), DateTime.MaxValue);
 
 			string resourcePath = null;
 			foreach (XmlNode node in config.ChildNodes)
@@ -95,25 +96,6 @@ namespace com.bramero.slides
 						info.setFileSize(field.GetAttribute("file_size"));
 					fileInfoList.Add(info);
 				}
-			}
-		}
-
-		/// <summary>
-		/// yyyyMMddHHmm, as the playlists write start_time and end_time; empty or unreadable
-		/// text gives the fallback, so that side of the window stays open.
-		/// </summary>
-		private static DateTime parseTime(string text, DateTime fallback)
-		{
-			try
-			{
-				if (string.IsNullOrEmpty(text))
-					return fallback;
-				return new DateTime(int.Parse(text.Substring(0, 4)), int.Parse(text.Substring(4, 2)), int.Parse(text.Substring(6, 2)),
-					int.Parse(text.Substring(8, 2)), int.Parse(text.Substring(10, 2)), 0);
-			}
-			catch
-			{
-				return fallback;
 			}
 		}
 

@@ -79,19 +79,25 @@ namespace com.bramero.objects
 		/// </summary>
 		public bool IsExpired()
 		{
+			return DateTime.Now.CompareTo(ParseTime(this.EndTime, DateTime.MaxValue)) > 0;
+		}
+
+		/// <summary>
+		/// yyyyMMddHHmm, as the playlists write start_time and end_time; empty or unreadable
+		/// text gives the fallback.
+		/// </summary>
+		public static DateTime ParseTime(string text, DateTime fallback)
+		{
 			try
 			{
-				if (string.IsNullOrEmpty(this.EndTime))
-				{
-					return false;
-				}
-				DateTime date_end = new DateTime(int.Parse(this.EndTime.Substring(0, 4)), int.Parse(this.EndTime.Substring(4, 2)),
-					int.Parse(this.EndTime.Substring(6, 2)), int.Parse(this.EndTime.Substring(8, 2)), int.Parse(this.EndTime.Substring(10, 2)), 0, 0);
-				return DateTime.Now.CompareTo(date_end) > 0;
+				if (string.IsNullOrEmpty(text))
+					return fallback;
+				return new DateTime(int.Parse(text.Substring(0, 4)), int.Parse(text.Substring(4, 2)), int.Parse(text.Substring(6, 2)),
+					int.Parse(text.Substring(8, 2)), int.Parse(text.Substring(10, 2)), 0);
 			}
 			catch
 			{
-				return false;
+				return fallback;
 			}
 		}
 	}
