@@ -326,6 +326,10 @@ namespace Bramero.Tests
                 Assert.True(((ToolStripMenuItem)change.DropDownItems[1]).Checked);
                 Assert.Equal("Changer de langue", change.Text);
                 Assert.Equal("Quitter", Item(form, "closeToolStripMenuItem").Text);
+
+                change.DropDownItems[0].PerformClick();
+                Assert.Equal("Change Language", change.Text);
+                Assert.Equal("Exit", Item(form, "closeToolStripMenuItem").Text);
             }
             finally
             {
