@@ -118,6 +118,83 @@ namespace Bramero.Tests
             Assert.Equal(new byte[] { 0x20, 0x20, 33, 192, 0, 6 }, Read());
         }
 
+        // An agent frame (API byte 1 at index 3) goes to the player by window message, which mono
+        // lacks, so the no-response answer comes first; the player's own answer, once it reaches
+        // sBramero's window procedure, goes back to the agent.
+        [Fact]
+        public void AgentGetLayoutIsAnsweredWithThePlayersLayout()
+        {
+            stream.Write(new byte[] { 0x20, 0x20, 36, 1, 0, 6 }, 0, 6);
+            Assert.Equal(new byte[] { 0x20, 0x20, 164, 0, 6, 0xFF }, ReadExactly(6));
+
+            sBramero form = new sBramero(new string[0]);
+            string layout = "<site_layout width=\"1280\" height=\"720\" />";
+            AppUtil.COPYDATASTRUCT data = new AppUtil.COPYDATASTRUCT();
+            data.lpData = "player|get_layout|" + layout;
+            IntPtr lParam = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(data));
+            try
+            {
+                typeof(sBramero).GetField("tcpServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, server);
+                System.Runtime.InteropServices.Marshal.StructureToPtr(data, lParam, false);
+                Message message = Message.Create(IntPtr.Zero, 0x004A, IntPtr.Zero, lParam);
+                typeof(sBramero).GetMethod("DefWndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { message });
+
+                byte[] reply = ReadExactly(10);
+                Assert.Equal(new byte[] { 0x20, 0x20, 164, 0, (byte)(10 + 2 * layout.Length), 0, 0, 0, 0, (byte)(2 * layout.Length) }, reply);
+                Assert.Equal(layout, Encoding.Unicode.GetString(ReadExactly(2 * layout.Length)));
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(lParam);
+                form.Dispose();
+            }
+        }
+
+        // Restore application: the player offers its application as a zip and sends it chunk by
+        // chunk; the zip holds the layout, the playlists (without site_layout.xml) and the media
+        // that they name under UserMedia.
+        [Fact]
+        public void RestoreSendsThePlayersApplicationAsAZip()
+        {
+            string show = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location"));
+            string media = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), "MediaAssets", "UserMedia", "restored.png");
+            Directory.CreateDirectory(show);
+            Directory.CreateDirectory(Path.GetDirectoryName(media));
+            File.WriteAllText(Path.Combine(show, "site_layout.xml"), "<site_layout><zone name=\"restored\"/></site_layout>");
+            File.WriteAllText(Path.Combine(show, "restored.xml"), "<playlist><content id=\"r1\"><field name=\"file\" type=\"media\">UserMedia/restored.png</field></content></playlist>");
+            File.WriteAllBytes(media, new byte[] { 0x89, 0x50, 0x4E, 0x47 });
+            try
+            {
+                byte[] reply = Ask(21, new byte[] { 4, (byte)'M', 0, (byte)'y', 0, 2, (byte)'P', 0 });
+                while (reply[3] == 65) reply = Read();
+                Assert.Equal(9, reply[3]);
+                Assert.Equal(7, reply[6]);
+                MemoryStream zip = new MemoryStream();
+                for (reply = Ask(137, new byte[] { 0, 0 }); reply[6] == 1; reply = Ask(138, new byte[] { 0, 1 }))
+                {
+                    zip.Write(reply, 7, reply.Length - 7);
+                }
+                Assert.Equal(new byte[] { 0x20, 0x20, 33, 149, 0, 7, 0 }, Ask(138, new byte[] { 0, 0 }));
+
+                zip.Position = 0;
+                var names = new System.Collections.Generic.List<string>();
+                foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+                {
+                    names.Add(entry.Name);
+                }
+                Assert.Contains("layout_00000001.xml", names);
+                Assert.Contains("playlists/restored.xml", names);
+                Assert.Contains("MediaAssets/UserMedia/restored.png", names);
+                Assert.DoesNotContain("playlists/site_layout.xml", names);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(show, "site_layout.xml"));
+                File.Delete(Path.Combine(show, "restored.xml"));
+                File.Delete(media);
+            }
+        }
+
         private static byte[] FileInfo(int type, int size, string name)
         {
             byte[] name_bytes = Encoding.Unicode.GetBytes(name);

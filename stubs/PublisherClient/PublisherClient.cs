@@ -7,7 +7,11 @@
 //   PublisherClient.exe HOST PORT COMMAND [ARG] [COMMAND [ARG] ...]
 //   commands: login PASSCODE | passcode NEW | reboot | restart_player | restart_show
 //             | activate_info | publish | version | update | rs232 TEXT | key | status
-//             | display 0|1|2 | deactivate | check_app
+//             | display 0|1|2 | deactivate | check_app | activate XML
+//             | restore NAME DESCRIPTION (the player's application comes back as a zip, saved here)
+//             | hidden FLAG TEXT (show hidden; the raw answer is printed)
+//             | agent CMD       (a bare agent request: 0x20 0x20, command, API byte 1, length 6;
+//                                the raw answer is printed)
 //             | file TYPE PATH   (TYPE 0 config.txt, 1 site_layout.xml, 2 playlist, 3 template,
 //                                4 media, 5 update.zip, 6 rs232 device file)
 using System;
@@ -28,9 +32,9 @@ namespace PublisherClient
             { "login", 1 }, { "passcode", 3 }, { "reboot", 4 }, { "restart_player", 5 },
             { "restart_show", 6 }, { "activate_info", 7 }, { "publish", 11 }, { "version", 12 },
             { "update", 13 }, { "rs232", 15 }, { "key", 16 }, { "status", 17 },
-            { "display", 18 }, { "deactivate", 19 }, { "check_app", 20 },
+            { "display", 18 }, { "deactivate", 19 }, { "check_app", 20 }, { "activate", 8 },
         };
-        static readonly HashSet<string> WithArgument = new HashSet<string> { "login", "passcode", "rs232", "display" };
+        static readonly HashSet<string> WithArgument = new HashSet<string> { "login", "passcode", "rs232", "display", "activate" };
 
         static int Main(string[] args)
         {
@@ -50,6 +54,34 @@ namespace PublisherClient
                     {
                         if (!SendFile(stream, int.Parse(args[i + 1]), args[i + 2])) return 1;
                         i += 2;
+                        continue;
+                    }
+                    if (name == "restore")
+                    {
+                        if (!Restore(stream, args[i + 1], args[i + 2])) return 1;
+                        i += 2;
+                        continue;
+                    }
+                    if (name == "agent")
+                    {
+                        byte command = byte.Parse(args[++i]);
+                        Console.WriteLine("> agent " + command);
+                        stream.Write(new byte[] { H1, H2, command, 1, 0, 6 }, 0, 6);
+                        PrintRaw(Read(stream, 3));
+                        continue;
+                    }
+                    if (name == "hidden")
+                    {
+                        // The flag byte at index 6, the text from index 8. It goes on to the player,
+                        // so the answer, if any, is the agent's no-response frame.
+                        byte[] text = Encoding.Unicode.GetBytes(args[i + 2]);
+                        byte[] hidden = new byte[2 + text.Length];
+                        hidden[0] = byte.Parse(args[i + 1]);
+                        text.CopyTo(hidden, 2);
+                        i += 2;
+                        Console.WriteLine("> hidden");
+                        Write(stream, 14, hidden);
+                        PrintRaw(Read(stream, 3));
                         continue;
                     }
                     if (!Commands.ContainsKey(name))
@@ -110,6 +142,51 @@ namespace PublisherClient
             return reply != null && reply[6] == 0;
         }
 
+        // Restore application: the name and the description, each behind its byte length. The
+        // player offers the zip (check file info) and sends a chunk each time it is asked, until a
+        // chunk with flag 0; then it answers 149.
+        static bool Restore(NetworkStream stream, string name, string description)
+        {
+            byte[] n = Encoding.Unicode.GetBytes(name), d = Encoding.Unicode.GetBytes(description);
+            byte[] payload = new byte[2 + n.Length + d.Length];
+            payload[0] = (byte)n.Length;
+            n.CopyTo(payload, 1);
+            payload[1 + n.Length] = (byte)d.Length;
+            d.CopyTo(payload, 2 + n.Length);
+            Console.WriteLine("> restore " + name);
+            Write(stream, 21, payload);
+            byte[] offer;
+            // The player asks the publisher to wait (65) while it builds the zip.
+            do offer = Read(stream); while (offer != null && offer[3] == 65);
+            if (offer == null || offer[3] != 9)
+            {
+                Print(offer);
+                return false;
+            }
+            string file = Path.GetFileName(Encoding.Unicode.GetString(offer, 11, offer.Length - 11));
+            Console.WriteLine("< file " + offer[6] + " " + file + " (" + BitConverter.ToInt32(offer, 7) + " bytes)");
+            using (FileStream output = File.Create(file))
+            {
+                Write(stream, 137, new byte[] { 0, 0 });
+                byte[] chunk;
+                while ((chunk = Read(stream)) != null && chunk[3] == 10 && chunk[6] == 1)
+                {
+                    output.Write(chunk, 7, chunk.Length - 7);
+                    Write(stream, 138, new byte[] { 0, 1 });
+                }
+                if (chunk == null || chunk[3] != 10)
+                {
+                    Print(chunk);
+                    return false;
+                }
+                Write(stream, 138, new byte[] { 0, 0 });
+                Console.WriteLine("saved " + file + " (" + output.Length + " bytes)");
+            }
+            byte[] reply = Read(stream);
+            Print(reply);
+            return reply != null;
+        }
+
         static void Write(NetworkStream stream, int command, byte[] payload)
         {
             int length = 6 + payload.Length;
@@ -124,14 +201,15 @@ namespace PublisherClient
             stream.Write(frame, 0, length);
         }
 
-        // One reply frame, or null when none comes within the timeout or the player hangs up.
-        static byte[] Read(NetworkStream stream)
+        // One reply frame, or null when none comes within the timeout or the player hangs up. The
+        // length stands at index 4 and 5, or at 3 and 4 in the agent's frames (no API byte).
+        static byte[] Read(NetworkStream stream, int lengthAt = 4)
         {
             try
             {
                 byte[] header = ReadExactly(stream, 6);
                 if (header == null) return null;
-                int length = header[4] * 256 + header[5];
+                int length = header[lengthAt] * 256 + header[lengthAt + 1];
                 byte[] frame = new byte[Math.Max(length, 6)];
                 Array.Copy(header, frame, 6);
                 if (length > 6)
@@ -159,6 +237,11 @@ namespace PublisherClient
                 done += n;
             }
             return buffer;
+        }
+
+        static void PrintRaw(byte[] frame)
+        {
+            Console.WriteLine(frame == null ? "< no reply" : "< " + BitConverter.ToString(frame).Replace("-", " "));
         }
 
         static void Print(byte[] frame)

@@ -1505,7 +1505,7 @@ namespace com.bramero.util
                 applicationElement.SetAttribute("height", app_info.AppHeight);
                 doc.AppendChild(applicationElement);
 
-                String xmlPath = dirPath + "\\app.xml";
+                String xmlPath = Path.Combine(dirPath, "app.xml");
 
                 // Deletes everything already in dirPath, so callers must write other files after
                 // this.
@@ -1764,7 +1764,7 @@ namespace com.bramero.util
         {
             try
             {
-                String layout_path = AppUtil.GetAppPath() + XMLSettings.readString("cache.root") + "\\" + XMLSettings.readString("application") + "\\" + XMLSettings.readString("location") + "\\site_layout.xml";
+                String layout_path = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location"), "site_layout.xml");
 
                 if (!String.IsNullOrEmpty(layout_path) && File.Exists(layout_path))
                 {
@@ -1774,7 +1774,7 @@ namespace com.bramero.util
                         layout_id = "00000001";
                     }
 
-                    String newLayoutPath = exportFolder + "\\layout_" + layout_id + ".xml";
+                    String newLayoutPath = Path.Combine(exportFolder, "layout_" + layout_id + ".xml");
                     File.Copy(layout_path, newLayoutPath);
                 }
             }
@@ -1788,7 +1788,7 @@ namespace com.bramero.util
         {
             try
             {
-                String srcplaylistPath = AppUtil.GetAppPath() + XMLSettings.readString("cache.root") + "\\" + XMLSettings.readString("application") + "\\" + XMLSettings.readString("location") + "\\";
+                String srcplaylistPath = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location"));
                 if (!Directory.Exists(srcplaylistPath))
                 {
                     return;
@@ -1799,7 +1799,7 @@ namespace com.bramero.util
                 Directory.CreateDirectory(playerplaylistPath);
                 FileUtil.DirectoryCopy(srcplaylistPath, playerplaylistPath, true);
 
-                String scheduleFile = playerplaylistPath + "\\site_layout.xml";
+                String scheduleFile = Path.Combine(playerplaylistPath, "site_layout.xml");
                 if (File.Exists(scheduleFile))
                 {
                     // The schedule layout was already exported as the layout file, so it is
@@ -1842,7 +1842,7 @@ namespace com.bramero.util
                     if (File.Exists(mediaPath))
                     {
                         String relative_path = mediaPath.Substring(mediaPath.LastIndexOf(PathUtil.MediaDirPath));
-                        String fileFullPath = exportFolder +"\\"+ relative_path;
+                        String fileFullPath = Path.Combine(exportFolder, relative_path);
                         String targetDir = Path.GetDirectoryName(fileFullPath);
                         if (!Directory.Exists(targetDir))
                         {

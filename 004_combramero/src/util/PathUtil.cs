@@ -2,8 +2,9 @@ namespace com.bramero.util
 {
 	/// <summary>
 	/// Relative path fragments are joined by plain concatenation with AppUtil.GetAppPath() and with
-	/// each other. Directory entries end in a backslash so a file name can follow directly. For
-	/// example, GetAppPath() + RS232DirPath + RS232ConfigFile gives ...\rs232\rs232_config.xml. The
+	/// each other. Directory entries end in a separator so a file name can follow directly. For
+	/// example, GetAppPath() + RS232DirPath + RS232ConfigFile gives ...\rs232\rs232_config.xml. Those
+	/// on the player's application export end in '/', which Windows and mono both read. The
 	/// fields are static and writable, so reassigning one changes it for every caller.
 	/// </summary>
 	public class PathUtil
@@ -17,7 +18,7 @@ namespace com.bramero.util
 		
 		//resoucre folder
 		public static string ResourcePath = "resources\\";
-		public static string PlayerResourcePath = "player_resources\\";
+		public static string PlayerResourcePath = "player_resources/";
 		
 		public static string ConfigDirPath = "resources\\configs\\";
 		public static string SystemApplicationDirPath = "resources\\system_applications\\";
@@ -29,15 +30,15 @@ namespace com.bramero.util
 		public static string ApplicationInstanceDirPath = "application_instances\\";
 		public static string ApplicationTemplateDirPath = "application_templates\\";
 		public static string ApplicationLayoutDirPath = "application_layouts\\";
-		public static string PlaylistDirPath = "playlists\\";
+		public static string PlaylistDirPath = "playlists/";
 		public static string BasicPlaylistDirPath = "basic_playlist\\";
-		public static string LocationDirPath = "locations\\";
+		public static string LocationDirPath = "locations/";
 		public static string PublishDirPath = "publish\\";
 		public static string IconDirPath = "icons\\";
 		public static string PublishPlaylistDirPath = "publish_playlists\\";
 
 		//file
-		public static string MediaDirPath = "MediaAssets\\";
+		public static string MediaDirPath = "MediaAssets/";
 		public static string ApplicationConfigFile = "application_config.xml";
 		public static string ApplicationExampleConfigFile = "application_example_config.xml";
 		public static string LayoutConfigFile = "layout_config.xml";
@@ -53,7 +54,7 @@ namespace com.bramero.util
         public static string RS232ConfigFile = "rs232_config.xml";
         public static string InstallLogFile = "install_log.txt";
 
-		public static string PlayerExportApplicationFolder = "export_application\\";
+		public static string PlayerExportApplicationFolder = "export_application/";
 		public static string PublisherImportApplicationFolder = "import_application\\";
 		
 

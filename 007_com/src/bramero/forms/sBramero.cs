@@ -739,6 +739,7 @@ namespace com.bramero.forms
                                     case "get_trigger_layer":
                                     case "aim_trigger":
                                     case "trigger_content":
+                                    case "trigger_main_zone":
                                     case "skip":
                                         SendAgentMsg(ReceiveMess);
                                         break;

@@ -286,13 +286,9 @@ namespace com.bramero.threads
 
                     byte[] message = new byte[nBytes];
                     Array.Copy(_buffer, 0, message, 0, nBytes);
-                    if (message != null && message.Length >= 3 && message[0] == HERDER_REQUEST1 && message[1] == HERDER_REQUEST2 )
+                    if (message != null && message.Length >= 3 && message[0] == HERDER_REQUEST1 && message[1] == HERDER_REQUEST2 && message[2] == API_VERSION1)
                     {
-                        byte api_version = message[2];
-                        if (api_version == API_VERSION1)
-                        {
-                            VerifyAPI1(message);    //API1
-                        }
+                        VerifyAPI1(message);    //API1
                     }
                     else if (message != null && message.Length >= 4 && message[0] == HERDER_REQUEST1 && message[1] == HERDER_REQUEST2 && message[3] == API_VERSION)
                     {
@@ -1694,7 +1690,7 @@ namespace com.bramero.threads
                         VerifyExitTextOverlayRequestData(msgBuffer);
                         break;
                     case MSG_GET_LAYOUT_REQUEST:
-                        Logger.connect("[API]Get API: text overlay exit");
+                        Logger.connect("[API]Get API: get layout");
                         _current_response = MSG_GET_LAYOUT_RESPONSE;
                         VerifyGetLayoutRequestData(msgBuffer);
                         break;
@@ -2638,6 +2634,9 @@ namespace com.bramero.threads
                                 break;
                             case CMD_TRIGGER_CONTENT:
                                 VerifyTriggerContentResponseData();
+                                break;
+                            case CMD_TRIGGER_MAIN_ZONE:
+                                VerifyTriggerMainZoneResponseData();
                                 break;
                             case CMD_SKIP:
                                 VerifySkipResponseData();
