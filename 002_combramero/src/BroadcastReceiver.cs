@@ -23,9 +23,10 @@ namespace com.bramero
 
         public void init(Object stateInfo)
         {
+            Socket newsock = null;
             try
             {
-                Socket newsock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                newsock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 9050);
                 newsock.Bind(ipep);
                 
@@ -84,6 +85,10 @@ namespace com.bramero
             }
             catch (Exception ex)
             {
+                if (newsock != null)
+                {
+                    newsock.Close();
+                }
                 listenerTimer.Change(10, -1);
                 logging.Logger.info("[BroadcastReceiver]" + ex.Message);
             }
