@@ -111,7 +111,8 @@ namespace com.bramero
         { 
             try 
             {
-                System.Drawing.Image imgSource = System.Drawing.Image.FromFile(sOrgFileName);
+                using (System.Drawing.Image imgSource = System.Drawing.Image.FromFile(sOrgFileName))
+                {
                 System.Drawing.Size imgSourceSize = imgSource.Size;
                 int nWidth = 0, nHeight = 0;
                 int nOrgWidth = 0, nOrgHeight = 0;
@@ -126,7 +127,9 @@ namespace com.bramero
                 System.Drawing.Image imgTarget;
 
                 imgTarget = new System.Drawing.Bitmap(nWidth, nHeight, imgSource.PixelFormat);
-                System.Drawing.Graphics objGraphic = System.Drawing.Graphics.FromImage(imgTarget);
+                using (imgTarget)
+                using (System.Drawing.Graphics objGraphic = System.Drawing.Graphics.FromImage(imgTarget))
+                {
 
                 // Image quality up.
                 objGraphic.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
@@ -136,8 +139,10 @@ namespace com.bramero
                 objGraphic.DrawImage(imgSource, oRectTarget);
 
                 imgTarget.Save(sThumbNailFileName, oFormat);
+                }
                 // release the lock on the source file
                 imgSource.Dispose();
+                }
             }
 
             catch (Exception) 
