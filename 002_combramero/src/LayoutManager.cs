@@ -351,8 +351,6 @@ namespace com.bramero
                     Cursor.Hide();
                     Logger.info("[PLAYER]Non-Interactive, hide cursor");
                 }
-                // This final call hides the cursor regardless of the branch taken just above.
-                Cursor.Hide();
                 
                 // The init flag becomes true only after the 2-second timerInit tick that follows
                 // the layout.
