@@ -77,15 +77,15 @@ namespace com.bramero
                     playMode = "random";
                 }
 
-                // loop and sound already default to true, so these checks can never turn them off.
-                if ((string)fields["loop"] == "true")
+                // loop and sound default to true and are turned off only by an explicit false.
+                if ((string)fields["loop"] == "false")
                 {
-                    loop = true;
+                    loop = false;
                 }
 
-                if ((string)fields["sound"] == "true")
+                if ((string)fields["sound"] == "false")
                 {
-                    sound = true;
+                    sound = false;
                 }
 
                 String temp = (string)fields["volume"];
