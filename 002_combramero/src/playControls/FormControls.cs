@@ -76,6 +76,7 @@ namespace com.bramero.playControls
 
             // An unknown type leaves this false, which hides the whole control.
             is_playing = false; //reset
+            is_loading = false;
             switch (type)
             {                    
                 case "flash":
