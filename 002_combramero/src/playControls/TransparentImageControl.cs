@@ -61,10 +61,11 @@ namespace com.bramero.playControls
                     if (filetype == FileUtil.IMAGE_FILE || filetype == FileUtil.UNKNOWN_FILE)
                     {
                         badFile = false;
+                        isMemoryOut = false;
 
                         initBuffer();
-                        // isMemoryOut is never reset here, so after one failed load later
-                        // successful loads are not repainted by this call.
+                        // isMemoryOut is cleared before each load, so only a failure in this
+                        // load skips the repaint by this call.
                         if (isMemoryOut == false)
                         {
                             Invalidate();
