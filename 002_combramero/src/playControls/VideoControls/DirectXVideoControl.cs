@@ -191,6 +191,7 @@ namespace com.bramero.playControls.VideoControls
 
                     // false means the clip is opened without starting; the owner panel is set
                     // before playing so video is drawn inside it.
+                    removePlayer();
                     vPlayer = new Video(url, false);
                     playerAudio = vPlayer.Audio;
                     playerOwner.Width = vPlayer.Size.Width;
