@@ -66,6 +66,7 @@ namespace AxWMPLib
             public bool autoStart { get; set; }
             public int volume { get; set; }
             public int balance { get; set; }
+            public bool mute { get; set; }
             public void setMode(string mode, bool value)
             {
                 if (mode == "Loop") loop = value;

@@ -96,6 +96,7 @@ namespace com.bramero.playControls.VideoControls
                     // The player's volume runs from 0 to 100, so args[4] counts in tens, and 10
                     // gives full volume.
                     axWindowsMediaPlayer.settings.volume = width * 10;
+                    axWindowsMediaPlayer.settings.mute = !isMute;
                     axWindowsMediaPlayer.settings.balance = (int)balance;
                     this.axWindowsMediaPlayer.Location = new System.Drawing.Point(0, 0);
                     this.axWindowsMediaPlayer.Size = new System.Drawing.Size(this.Width, this.Height);
