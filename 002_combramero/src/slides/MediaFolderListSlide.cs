@@ -104,11 +104,15 @@ namespace com.bramero.slides
 					string loopstr = (string)fields["loop"];
 					if(loopstr =="true")
 						loop = true;
+					else if(loopstr =="false")
+						loop = false;
  
 					//sound
 					string soundstr = (string)fields["sound"];
 					if(soundstr =="true")
 						sound = true;
+					else if(soundstr =="false")
+						sound = false;
 					
 					//volume
 					//2.0.0.4, volume could be empty
