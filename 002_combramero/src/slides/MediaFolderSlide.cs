@@ -60,14 +60,14 @@ namespace com.bramero.slides
             {
                 playMode = "random";
             }
-            // loop and sound already default to true, so these checks cannot turn them off.
-            if((String)fields["loop"] == "true")
+            // loop and sound default to true, and only a "false" value turns them off.
+            if((String)fields["loop"] == "false")
             {
-                loop = true;
+                loop = false;
             }
-            if((String)fields["sound"] == "true")
+            if((String)fields["sound"] == "false")
             {
-                sound = true;
+                sound = false;
             }
             String strVolume = (String)fields["volume"];
             if(strVolume != null && strVolume.Length >0)
