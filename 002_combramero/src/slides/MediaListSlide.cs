@@ -51,9 +51,10 @@ namespace com.bramero.slides
 
                 playMode = (string)fields["play_mode"];
                 videoPlayDuration = (string)fields["video_play_duration"];
-                if ((string)fields["loop"] == "true")
+                string _loop = (string)fields["loop"];
+                if (_loop != null && _loop.Length > 0)
                 {
-                    loop = true;
+                    loop = _loop == "true";
                 }
                 if ((string)fields["sound"] == "true")
                 {
