@@ -77,12 +77,12 @@ namespace com.bramero.slides
                 videoPlayDuration = (string)fields["video_play_duration"];
 
                 string strVal = (string)fields["loop"];
-                if (strVal == "true")
-                    loop = true;
+                if (strVal == "false")
+                    loop = false;
 
                 strVal = (string)fields["sound"];
-                if (strVal == "true")
-                    sound = true;
+                if (strVal == "false")
+                    sound = false;
 
                 strVal = (string)fields["volume"];
                 if (strVal != null && strVal.Length > 0)
