@@ -86,9 +86,17 @@ namespace com.bramero.slides
 				{
 					loop = true;
 				}
+				else
+				{
+					loop = false;
+				}
 				if (((String)fields["sound"]).Equals("true"))
 				{
 					sound = true;
+				}
+				else
+				{
+					sound = false;
 				}
 				String volumeStr = (String)fields["volume"];
 				if (volumeStr != null && volumeStr.Length > 0)
