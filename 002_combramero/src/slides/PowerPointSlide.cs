@@ -28,7 +28,7 @@ namespace com.bramero.slides
 		protected override void init()
 		{  
 			//check file;
-			if(string.IsNullOrEmpty(url) || !File.Exists(url))
+			if(string.IsNullOrEmpty(url) || (!url.StartsWith("https:") && !url.StartsWith("http:") && !File.Exists(url)))
 			{
 				badSlide = true; 
 			}
