@@ -122,9 +122,17 @@ namespace com.bramero.slides
             {
                 loop = true;
             }
+            else if ((string)fields["loop"] == "false")
+            {
+                loop = false;
+            }
             if ((string)fields["sound"] == "true")
             {
                 sound = true;
+            }
+            else if ((string)fields["sound"] == "false")
+            {
+                sound = false;
             }
             string volumeStr = (String)fields["audio_volume"];
             if (volumeStr != null && volumeStr.Length > 0)
@@ -312,6 +320,7 @@ namespace com.bramero.slides
 
         protected override bool play()
         {
+            this.playTotalDuration = 0;
             // Only multiple modes use the timer to step through files. Single modes play one file
             // for the whole slot.
             if (this.playMode.ToLower().Contains("multiple"))
