@@ -267,7 +267,7 @@ namespace Bramero.Tests
         {
             string days = "BYDAY=SU,MO,TU,WE,TH,FR,SA;BYHOUR=";
             OneZone(Image("outside", "rrule=\"" + days + HourMinute(120) + "/" + HourMinute(180) + "\"") +
-                Image("inside", "rrule=\"" + days + HourMinute(-60) + "/" + HourMinute(60) + "\"") +
+                Image("inside", "rrule=\"FREQ=WEEKLY;" + days + HourMinute(-60) + "/" + HourMinute(60) + "\"") +
                 Image("expired", "end_time=\"" + DateTime.Now.AddDays(-1).ToString("yyyyMMddHHmm") + "\"") +
                 Image("always", ""));
 

@@ -60,6 +60,8 @@ namespace com.bramero.theads
             // ticks land near the end of a minute. Example: started at 12:00:20, interval 39,
             // ticks at about 12:00:20.2 and then 12:00:59.2.
             interval = 59 - td.Second; 
+            if (interval <= 0)
+                interval = 60;
             long dueTime = 200;//first time to call - ms
             long period = interval * 1000; // and repeat every n seconds
 
@@ -221,8 +223,8 @@ namespace com.bramero.theads
         #region CHECK RECURRING
         /// <summary>
         /// Returns 1 in the start minute, 0 when showing is allowed (no rule, inside the window, or
-        /// unparsable), and -1 when not allowed. Fields are read by position: the first ';' part
-        /// after '=' holds day codes, the second holds "start/end".
+        /// unparsable), and -1 when not allowed. Fields are read by position: after an optional
+        /// leading FREQ part, the first ';' part after '=' holds day codes, the second holds "start/end".
         /// </summary>
         protected int checkRrule(Slide slide)
         {
@@ -239,8 +241,9 @@ namespace com.bramero.theads
                 }
                 bool isActiveDay = false;
                 string[] items = daysAndTime.Split(';');
-                string[] day = items[0].Split('=');
-                string[] time = items[1].Split('=');
+                int first = items[0].Trim().ToUpper().StartsWith("FREQ") ? 1 : 0;
+                string[] day = items[first].Split('=');
+                string[] time = items[first + 1].Split('=');
 
                 //WEDNESDAY measured in Days since Sunday using this enum. 
                 //SUN==0 
