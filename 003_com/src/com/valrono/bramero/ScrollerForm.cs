@@ -108,7 +108,8 @@ namespace com.valrono.bramero {
 				axFlashObj.FlashVars = flashVars;
 				ResumeLayout();
 			} catch {
-				this.Close();
+				this.Dispose();
+				throw;
 			}
 		}
 
