@@ -37,7 +37,7 @@ namespace com.bramero.objects
 
         public bool AddZone(  LayoutZoneInfor layout_zone_infor)
         {
-            if (layout_zone_infor != null || string.IsNullOrEmpty(layout_zone_infor.ZoneName))
+            if (layout_zone_infor != null && !string.IsNullOrEmpty(layout_zone_infor.ZoneName))
             {
                 bool isAdded = true;
                 if (isAdded)
@@ -135,7 +135,7 @@ namespace com.bramero.objects
             }
             #endregion
 
-            bufStr = bufStr + "</site_layout >";
+            bufStr = bufStr + "</field>";
 
             return bufStr;
         }
