@@ -117,8 +117,8 @@ namespace com.bramero.objects
         public String toXMLString()
         {
             return "<field playlist_id=\"" + this.PlaylistID +
-                "\" playlist_name=\"" + this.PlaylistName +
-                "\" playlist_desc=\"" + this.PlaylistDesc +
+                "\" playlist_name=\"" + System.Security.SecurityElement.Escape(this.PlaylistName) +
+                "\" playlist_desc=\"" + System.Security.SecurityElement.Escape(this.PlaylistDesc) +
                 "\" playlist_type=\"" + this.PlaylistType + "\"/>";
         }
     }
