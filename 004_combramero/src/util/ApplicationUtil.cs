@@ -1385,9 +1385,9 @@ namespace com.bramero.util
                     FileUtil.DirectoryCopy(mediaPath, dest_mediaPath, true);
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                Logger.severe("[ApplicationUtil]CopyFiles error: " + e.Message);
             }
         }
 
