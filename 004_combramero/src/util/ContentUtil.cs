@@ -327,10 +327,10 @@ namespace com.bramero.util
 				}
 
 				//1 unzip
-				string target_dir = filePath.Substring(0, filePath.Length - 5) + "\\";
+				string target_dir = filePath.Substring(0, filePath.Length - 5) + "_" + Guid.NewGuid().ToString("N") + "\\";
 
-				// Clears leftovers from an earlier extraction, so stale files cannot satisfy the
-				// completeness check.
+				// Extraction uses a new uniquely named folder, so stale files cannot satisfy the
+				// completeness check and no existing folder is touched.
 				FileUtil.DeleteFileByDirectory(target_dir);
 
 				UnZipClass.UnZip(filePath, target_dir);
@@ -2004,6 +2004,12 @@ namespace com.bramero.util
 						if(!string.IsNullOrEmpty(key)) 
 						{
 							reader.Read();
+
+							// A nested object opens its own level, so its keys stay apart from this object's.
+							if (reader.TokenType == JsonToken.StartObject)
+							{
+								contentLevelList.Add(new ArrayList());
+							}
 
 							// if no value then key is ignored
 							if (reader.TokenType != JsonToken.StartArray && reader.Value != null) 
