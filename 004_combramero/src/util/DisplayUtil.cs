@@ -145,9 +145,9 @@ namespace com.bramero.util
         public static void set1PixelCursor()
         {
             IntPtr hcur = LoadCursorFromFile(Application.StartupPath + "\\p1.cur");
-            SetSystemCursor(hcur, OCR_NORMAL);
-            SetSystemCursor(hcur, OCR_APPSTARTING);
-            SetSystemCursor(hcur, OCR_IBEAM);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_NORMAL);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_APPSTARTING);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_IBEAM);
             SetSystemCursor(hcur, OCR_WAIT);
             System.Drawing.Point p = new System.Drawing.Point(10000, 0);
             Cursor.Position = p;
@@ -158,9 +158,9 @@ namespace com.bramero.util
         public static void setTransparentCursor()
         {
             IntPtr hcur = LoadCursorFromFile(Application.StartupPath + "\\transparent.cur"); // Zero pixels.
-            SetSystemCursor(hcur, OCR_NORMAL);
-            SetSystemCursor(hcur, OCR_APPSTARTING);
-            SetSystemCursor(hcur, OCR_IBEAM);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_NORMAL);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_APPSTARTING);
+            SetSystemCursor(CopyImage(hcur, IMAGE_CURSOR, 0, 0, 0), OCR_IBEAM);
             SetSystemCursor(hcur, OCR_WAIT);
             Logger.info("setTransparentCursor");
         }
