@@ -292,9 +292,12 @@ namespace com.bramero.util
 				if (sirFile == destFile) return;
 
 				CopyFile(sirFile, destFile);
-				// The backup copy is removed even if CopyFile skipped or failed, because CopyFile
-				// catches its own errors.
-				DeleteFile(sirFile);
+				// CopyFile catches its own errors, so the backup copy is removed only when the
+				// destination now exists and is at least as new as the backup.
+				if (File.Exists(destFile) && File.GetLastWriteTime(destFile) >= File.GetLastWriteTime(sirFile))
+				{
+					DeleteFile(sirFile);
+				}
 			}
 			catch (Exception e)
 			{
@@ -1062,7 +1065,7 @@ namespace com.bramero.util
 		public static bool checkHtmlFile(string filePath)
 		{
 			try{
-				StreamReader sr = new StreamReader(filePath);
+				using (StreamReader sr = new StreamReader(filePath)) {
 				string readLine = sr.ReadLine();
 				// Scanning stops at the first empty line, so an <html tag after a blank line is
 				// not found.
@@ -1078,6 +1081,7 @@ namespace com.bramero.util
 				sr.Close();
 				readLine = null;
 				return false;
+				}
 			}
 			catch(Exception e){
 				com.bramero.logging.Logger.severe("[FileUtil]checkHtmlFile failed: " + filePath + " " + e.Message);
