@@ -113,7 +113,7 @@ namespace com.bramero.util
 			Stream stream = request.GetRequestStream();
 			stream.Write(ENCODING.GetBytes(properties),0,ENCODING.GetByteCount(properties));
 			stream.Write(ENCODING.GetBytes(fileHeader),0,ENCODING.GetByteCount(fileHeader));
-			FileStream fileStream = new FileStream(filePath,FileMode.Open);
+			FileStream fileStream = new FileStream(filePath,FileMode.Open,FileAccess.Read,FileShare.ReadWrite);
 			byte[] buffer = new byte[65536];
 			int bytesRead = 0;
 
