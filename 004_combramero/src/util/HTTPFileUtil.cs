@@ -65,14 +65,13 @@ namespace com.bramero.util {
         }
 
         /// <summary>
-        /// Once the count reaches 20, every refused call raises it further. Only successful
-        /// downloads lower it, one each, so downloads stay blocked until successes happen elsewhere
-        /// or the static is reset.
+        /// Once the count reaches 20, each refused call lowers it by one, so a later call may try
+        /// again. Successful downloads also lower it, one each.
         /// </summary>
         public static bool checkDownloadErrorCount() {
             try {
                 if (HTTP_DOWNLOAD_ERROR_COUNT >= MAX_HTTP_DOWNLOAD_ERROR_COUNT) {
-                    HTTP_DOWNLOAD_ERROR_COUNT++;
+                    HTTP_DOWNLOAD_ERROR_COUNT--;
                     Logger.download("[RESOURCE]Stop repeated download error count: " + HTTP_DOWNLOAD_ERROR_COUNT);
                     return false;
                 }
@@ -280,7 +279,7 @@ namespace com.bramero.util {
                 }
                 // size or hash unmatched
                 else if ((localFileLength != actualFileSize && actualFileSize != -1)
-                    || (localFileHash != hashCode && localFileHash != "" && String.IsNullOrEmpty(hashCode))) {
+                    || (localFileHash != hashCode && localFileHash != "" && !String.IsNullOrEmpty(hashCode))) {
                     string localFileInfoPath = localLiveFilePath + "_info.xml";
                     // Before downloading again on a size or hash mismatch, the previously saved
                     // "_info.xml" from the server is consulted. If it vouches for the local file,
