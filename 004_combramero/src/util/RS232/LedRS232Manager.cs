@@ -838,7 +838,7 @@ namespace com.bramero.util.RS232
         }
         private System.Collections.ArrayList m_hardwareList = new System.Collections.ArrayList();
         private string m_sFileName = "";
-        private string rs232ComPort = "";
+        private string rs232ComPort = null;
 
         public Manager(string sFileName)
         {
@@ -1134,11 +1134,11 @@ namespace com.bramero.util.RS232
                 Command cmd = m_defaultHardware.getCommand(sCommand);
                 if (cmd != null)
                 {
-                    cmd.Send();
+                    return cmd.Send();
                 }
 
-                // Returns null in every case. The device reply appears only in the log line
-                // written by Send.
+                // Returns null when the command is unknown. Otherwise the device reply from Send
+                // is returned, and that is null when Send fails.
                 return null;
 
             }
