@@ -114,8 +114,8 @@ namespace com.bramero.util
 
         /// <summary>
         /// Copies the file to rs232\&lt;name&gt;.xml and replaces any existing copy. The name is
-        /// used as a file name without changes. This method does not create the rs232 directory, so
-        /// File.Copy throws when it is missing and the method returns false.
+        /// used as a file name without changes. This method creates the rs232 directory when it is
+        /// missing.
         /// </summary>
         public static bool CopyRS232File(string name, string file)
         {
@@ -131,6 +131,11 @@ namespace com.bramero.util
                 {
                     Logger.severe("[RS232Util]CopyRS232File - Copy RS232 error: file does not exist.");
                     return false;
+                }
+                string rs232DirPath = AppUtil.GetAppPath() + PathUtil.RS232DirPath;
+                if (!Directory.Exists(rs232DirPath))
+                {
+                    Directory.CreateDirectory(rs232DirPath);
                 }
                 string destFile = AppUtil.GetAppPath() + PathUtil.RS232DirPath + name + ".xml";
                 if (File.Exists(destFile))
