@@ -31,15 +31,15 @@ namespace com.bramero.util
 		//Total size of target file
 		private long totalSize;
 		//file count
-		static private int fileCount;
+		private int fileCount;
 		//File information ArrayList
-		static private ArrayList fileDataList;
+		private ArrayList fileDataList;
 		//Select file size display / non-display
-		static private int fileSize;
+		private int fileSize;
 		//Select file type display / non-display
-		static private int fileType;
+		private int fileType;
 		//Select the date / non-display
-		static private int fileDate;
+		private int fileDate;
 		#endregion
 
 		//Constructor
@@ -47,8 +47,7 @@ namespace com.bramero.util
 		{
 			directoryPath="";
 			totalSize=0;
-			// fileCount, fileDataList and the display flags are static, so creating any instance
-			// resets them for every other instance.
+			// Each instance keeps its own file list, count and display flags.
 			fileCount=0;
 			fileDataList=new ArrayList();
 			fileSize=FILE_SIZE_ON;
@@ -148,12 +147,13 @@ namespace com.bramero.util
 			{
 				//Set target directory
 				directoryPath=rootdir;
+				fileCount=0;
+				fileDataList=new ArrayList();
 				//Remove static PATH from absolute path and keep only target directory
 				int PathLen=rootdir.Length+1;
 				//get et total size
 				totalSize=AllFolderSize(rootdir,PathLen);
-				// Results are added to what earlier scans left in the shared static list and
-				// counter; the total size is replaced each time.
+				// Each scan replaces the list, counter and total size of earlier scans.
 				return true;
 			}
 			catch
@@ -174,6 +174,8 @@ namespace com.bramero.util
 			{
 				//Set target directory
 				directoryPath=filepath;
+				fileCount=0;
+				fileDataList=new ArrayList();
 				//Remove static PATH from absolute path and keep only target directory
 				int PathLen=filepath.Length+1;
 				//get et total size
@@ -197,6 +199,8 @@ namespace com.bramero.util
 			{
 				//Set target directory
 				directoryPath=subdir;
+				fileCount=0;
+				fileDataList=new ArrayList();
 				//Remove static PATH from absolute path and keep only target directory
 				int PathLen=subdir.Length+1;
 				//get et total size
@@ -215,7 +219,7 @@ namespace com.bramero.util
 		/// </summary>
 		/// <param name="path">target directory name</param>
 		/// <param name="PathLen">Remove static fixed PATH and leave only target directory name</param>
-		private static long AllFolderSize(string path,int PathLen)
+		private long AllFolderSize(string path,int PathLen)
 		{
 			long FolderSize=0;
 			try
@@ -240,7 +244,7 @@ namespace com.bramero.util
 		/// </summary>
 		/// <param name="path">target directory path</param>
 		/// <param name="PathLen">Remove static fixed PATH and leave only target directory name</param>
-		private static long AllFolderFileSize(string path,int PathLen)
+		private long AllFolderFileSize(string path,int PathLen)
 		{
 			long FolderSize=0;
 			try
@@ -265,7 +269,7 @@ namespace com.bramero.util
 		/// </summary>
 		/// <param name="path">target directory name</param>
 		/// <param name="PathLen">Remove static fixed PATH and leave only target directory name</param>
-		private static long TypeFolderSize(string path,string filetype,int PathLen)
+		private long TypeFolderSize(string path,string filetype,int PathLen)
 		{
 			long FolderSize=0;
 			try
@@ -288,7 +292,7 @@ namespace com.bramero.util
 		/// </summary>
 		/// <param name="path">target directory name</param>
 		/// <param name="PathLen">Remove static fixed PATH and leave only target directory name</param>
-		private static long TypeFolderFileSize(string path,string filetype,int PathLen)
+		private long TypeFolderFileSize(string path,string filetype,int PathLen)
 		{
 			long FolderSize=0;
 			try
@@ -391,7 +395,7 @@ namespace com.bramero.util
 		/// Set information by file
 		/// </summary>
 		/// <param name="filedata">Target File Data</param>
-		private static string SetFileString(FileData filedata)
+		private string SetFileString(FileData filedata)
 		{
 			string filestr="";
 			//file name
@@ -445,7 +449,7 @@ namespace com.bramero.util
 		/// <summary>
 		/// Set header information
 		/// </summary>
-		private static string SetTitleString()
+		private string SetTitleString()
 		{
 			string titlestr="";
 			if(fileSize==FILE_SIZE_ON)
