@@ -12,15 +12,11 @@ namespace com.bramero.util
     {
         #region API Calls
 
-        /// <summary>
-        /// SYSTEMTIME is a struct passed by value, so GetLocalTime receives a copy and the caller's
-        /// variable keeps whatever values it held before the call.
-        /// </summary>
         [DllImport("Kernel32.dll")]
-        public static extern void GetLocalTime(SYSTEMTIME st);
+        public static extern void GetLocalTime(out SYSTEMTIME st);
 
         [DllImport("Kernel32.dll")]
-        public static extern void SetLocalTime(SYSTEMTIME st);
+        public static extern void SetLocalTime(ref SYSTEMTIME st);
 
         #endregion
 
@@ -249,7 +245,7 @@ namespace com.bramero.util
             {
                 SYSTEMTIME systemTime = new SYSTEMTIME();
 
-                GetLocalTime(systemTime);
+                GetLocalTime(out systemTime);
 
                 return systemTime;
             }
@@ -279,7 +275,7 @@ namespace com.bramero.util
             {
                 // The extern returns void, so a refused clock change surfaces neither as false nor
                 // as an exception. Only a marshalling or load failure reaches the catch.
-                SetLocalTime(systemTime);
+                SetLocalTime(ref systemTime);
 
                 return true;
             }
@@ -354,7 +350,7 @@ namespace com.bramero.util
             new TimeZoneCode("Alaska"                       , "(GMT-09:00) Alaska"),
             new TimeZoneCode("PST"                          , "(GMT-08:00) Pacific Time (US & Canada)"),
             new TimeZoneCode("BajaCalifornia"               , "(GMT-08:00) Tijuana, Baja California"),
-            new TimeZoneCode("Arizona"                      , "(GMT-07:00) Chihuahua, La Paz, Mazatlan - New"),
+            new TimeZoneCode("Arizona"                      , "(GMT-07:00) Arizona"),
             new TimeZoneCode("ChihuahuaOld"                 , "(GMT-07:00) Chihuahua, La Paz, Mazatlan - Old"),
             new TimeZoneCode("MST"                          , "(GMT-07:00) Mountain Time (US & Canada)"),
             new TimeZoneCode("CentralAmerica"               , "(GMT-06:00) Central America"),
@@ -596,11 +592,12 @@ namespace com.bramero.util
                             }
                         }
 
-                        s_zones = new TimeZoneInformation[alZones.Count];
-                        alZones.CopyTo(s_zones);
+                        TimeZoneInformation[] zones = new TimeZoneInformation[alZones.Count];
+                        alZones.CopyTo(zones);
 
                         // Sort zones by UTC offset
-                        Array.Sort(s_zones, new TimeZoneComparer());
+                        Array.Sort(zones, new TimeZoneComparer());
+                        s_zones = zones;
                     }
                 }
             }
