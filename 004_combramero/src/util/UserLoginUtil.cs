@@ -29,7 +29,8 @@ namespace com.bramero.util
                 }
                 else if (userName.Trim().ToLower() == "system")
                 {
-                    if (password == "SYSTEM_PASSWORD_PLACEHOLDER")
+                    UserInfo systemCheck = CheckPassword(GetMd5Str(password));
+                    if (systemCheck != null && systemCheck.LoginSuccess)
                     {
                         loginUserInfo.LoginSuccess = true;
                         loginUserInfo.user_name = "System";
