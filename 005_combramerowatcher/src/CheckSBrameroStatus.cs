@@ -154,8 +154,8 @@ namespace com.bramero.watcher
 
                 checkStatus();
                 // After a successful kill the miss count is reset, and the next tick sees the
-                // player not running and restarts it. After a failed kill the count stays at the
-                // threshold, which stops further probes.
+                // player not running and restarts it. After a failed kill the count drops just
+                // below the threshold, so the next probe without a reply tries the kill again.
                 if (errorResponseSBrameroIndex >= NUM_CHECKS_BEFORE_KILL_PLAYER)
                 {
                     if (AppUtil.stopApp("sBramero"))
@@ -171,8 +171,9 @@ namespace com.bramero.watcher
                         Logger.watcher ("[Watcher]checkThreadCallBack " + statesMessage);
                         watcher.AddMessage(statesMessage);
 
-                        // A reboot here also requires the not-running count to have reached its
-                        // threshold.
+                        // Each failed kill also counts toward the reboot threshold.
+                        errorRunSBrameroIndex++;
+                        errorResponseSBrameroIndex = NUM_CHECKS_BEFORE_KILL_PLAYER - 1;
                         if (errorRunSBrameroIndex >= NUM_CHECKS_BEFORE_REBOOT)
                         {
                             statesMessage = "sBramero cannot be started after " + NUM_CHECKS_BEFORE_REBOOT + " tries, reboot system ...";
