@@ -89,7 +89,8 @@ public abstract class FeedManager {
 
 	private void checkURL()
 	{
-		path = XMLSettings.readString(name + ".path");
+		String newPath = XMLSettings.readString(name + ".path");
+		if (!string.IsNullOrEmpty(newPath)) { path = newPath; }
 	}
 
     private void callCache(object state)
