@@ -146,7 +146,7 @@ namespace com.bramero.feeds
                         string[] sMediaSettings = keys[i].Split(new char[] { '|' });
 
 
-                        if (sMediaSettings.Length >= 2)
+                        if (sMediaSettings.Length >= 1)
                         {
                             if (sMediaSettings.Length >= 2)
                             {
