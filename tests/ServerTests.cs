@@ -45,6 +45,9 @@ namespace Bramero.Tests
         [Fact]
         public void LoginAnswersWithThePlayerOnlyForItsPasscode()
         {
+            // A command before the login is ignored, so the first answer is the login's.
+            Send(17, new byte[0]);
+            Thread.Sleep(1000);
             byte[] reply = Ask(1, Encoding.Unicode.GetBytes(XMLSettings.readString("passcode")));
             Assert.Equal(129, reply[3]);
             Assert.Equal(0, reply[6]);
@@ -58,6 +61,7 @@ namespace Bramero.Tests
         [Fact]
         public void VersionKeyAndStatusComeBack()
         {
+            Login();
             string version = typeof(PlayerTCPClient).Assembly.GetName().Version.ToString();
             Assert.Equal(version, Text(Ask(12, new byte[0]), 140));
             Assert.EndsWith("|" + version, Text(Ask(16, new byte[0]), 144));
@@ -69,6 +73,7 @@ namespace Bramero.Tests
         [Fact]
         public void SiteLayoutSentInChunksLandsInTheTempCache()
         {
+            Login();
             byte[] content = Encoding.UTF8.GetBytes("<site_layout><zone name=\"main\"/></site_layout>");
             string path = Path.GetFullPath(AppUtil.GetAppPath() + "player_tmp_resources/" + XMLSettings.readString("application") + "/" + XMLSettings.readString("location") + "/site_layout.xml");
             try
@@ -93,6 +98,7 @@ namespace Bramero.Tests
         [Fact]
         public void MediaFileLandsInTheTempMediaAssets()
         {
+            Login();
             byte[] content = { 0x89, 0x50, 0x4E, 0x47 };
             string path = Path.GetFullPath(AppUtil.GetAppPath() + "player_tmp_resources/MediaAssets/pushed.png");
             try
@@ -156,6 +162,7 @@ namespace Bramero.Tests
         [Fact]
         public void RestoreSendsThePlayersApplicationAsAZip()
         {
+            Login();
             string show = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), XMLSettings.readString("application"), XMLSettings.readString("location"));
             string media = Path.Combine(AppUtil.GetAppPath(), XMLSettings.readString("cache.root"), "MediaAssets", "UserMedia", "restored.png");
             Directory.CreateDirectory(show);
@@ -214,6 +221,12 @@ namespace Bramero.Tests
 
         private byte[] Ask(int command, byte[] payload)
         {
+            Send(command, payload);
+            return Read();
+        }
+
+        private void Send(int command, byte[] payload)
+        {
             byte[] frame = new byte[6 + payload.Length];
             frame[0] = 0x20;
             frame[1] = 0x20;
@@ -223,7 +236,11 @@ namespace Bramero.Tests
             frame[5] = (byte)(frame.Length % 256);
             payload.CopyTo(frame, 6);
             stream.Write(frame, 0, frame.Length);
-            return Read();
+        }
+
+        private void Login()
+        {
+            Ask(1, Encoding.Unicode.GetBytes(XMLSettings.readString("passcode")));
         }
 
         private byte[] Read()

@@ -195,6 +195,7 @@ namespace com.bramero.threads
         private string _current_send_file_path;
         private string _talk_player_command = "";
         private int _file_index = 0;
+        private bool _logged_in = false;
         public TcpClient TCPClient
         {
             get
@@ -344,6 +345,11 @@ namespace com.bramero.threads
                 if (msg_buffer.Length == msg_length)
                 {
                     resendNum = 0;
+                    if (!_logged_in && command_id != MSG_PLAYER_KEY_REQUEST && command_id != MSG_LOGIN_REQUEST && command_id != MSG_CHECK_VERSION_REQUEST && command_id != MSG_RE_SEND_RESPONSE && command_id != MSG_WAIT_REQUEST && command_id != MSG_WAIT_RESPONSE)
+                    {
+                        Logger.connect("[Player Client]Command ignored before login: " + command_id.ToString());
+                        return;
+                    }
                     switch (command_id)
                     {
                         case MSG_PLAYER_KEY_REQUEST:
@@ -450,6 +456,7 @@ namespace com.bramero.threads
                 {
                     Logger.connect("[Player Client]Login successfully!");
                     result = ERROR0;
+                    _logged_in = true;
                 }
                 else
                 {
@@ -1186,6 +1193,8 @@ namespace com.bramero.threads
         }
         private void GetFeeds(ArrayList showNames)
         {
+            if (showNames == null)
+                return;
             for (int i = 0; i < showNames.Count; i++)
             {
                 string playlist_path = CACHE_TEMP + XML_PATH + (String)showNames[i] + ".xml";
