@@ -856,6 +856,7 @@ namespace com.bramero.threads
                 clearLog();
 
                 ArrayList showNames = getSlideShowNames();
+                if (showNames == null) return;
                 ArrayList currentMediaList = new ArrayList();
                 for (int i = 0; i < showNames.Count; i++)
                 {
