@@ -205,7 +205,8 @@ namespace com.bramero.util
         {
             try
             {
-                Image oOrgImage = Image.FromFile(sOrgFileName);
+                using (Image oOrgImage = Image.FromFile(sOrgFileName))
+                {
                 Size oOrgSize = oOrgImage.Size;
                 int iOrgWidth = oOrgSize.Width;
                 int iOrgHeight = oOrgSize.Height;
@@ -216,10 +217,11 @@ namespace com.bramero.util
                 int iNewHeight = iOrgHeight / scale;
 
                 // create the bitmap object
-                Image oNewBmp = new Bitmap(iNewWidth, iNewHeight, oOrgImage.PixelFormat);
+                using (Image oNewBmp = new Bitmap(iNewWidth, iNewHeight, oOrgImage.PixelFormat))
 
                 // from Graphics object (make thumbnail image)
-                Graphics oNewBmpGraph = Graphics.FromImage(oNewBmp);
+                using (Graphics oNewBmpGraph = Graphics.FromImage(oNewBmp))
+                {
 
                 // set properties for image rendering
                 oNewBmpGraph.CompositingQuality = CompositingQuality.HighQuality;
@@ -232,9 +234,11 @@ namespace com.bramero.util
                 oNewBmpGraph.DrawImage(oOrgImage, oRect);
 
                 oNewBmp.Save(sThumbNailFileName, oFormat);
+                }
 
                 // release resources
                 oOrgImage.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -252,7 +256,8 @@ namespace com.bramero.util
 
             try
             {
-                Image oOrgImage = Image.FromFile(sOrgFileName);
+                using (Image oOrgImage = Image.FromFile(sOrgFileName))
+                {
                 Size oOrgSize = oOrgImage.Size;
                 int iOrgWidth = oOrgSize.Width;
                 int iOrgHeight = oOrgSize.Height;
@@ -286,10 +291,11 @@ namespace com.bramero.util
                 int iNewHeight = (int)(iOrgHeight / scale);
 
                 // create the bitmap object
-                Image oNewBmp = new Bitmap(iNewWidth, iNewHeight, oOrgImage.PixelFormat);
+                using (Image oNewBmp = new Bitmap(iNewWidth, iNewHeight, oOrgImage.PixelFormat))
 
                 // from Graphics object (make thumbnail image)
-                Graphics oNewBmpGraph = Graphics.FromImage(oNewBmp);
+                using (Graphics oNewBmpGraph = Graphics.FromImage(oNewBmp))
+                {
 
                 // set properties for image rendering
                 oNewBmpGraph.CompositingQuality = CompositingQuality.HighQuality;
@@ -302,11 +308,13 @@ namespace com.bramero.util
                 oNewBmpGraph.DrawImage(oOrgImage, oRect);
 
                 oNewBmp.Save(sThumbNailFileName, oFormat);
+                }
 
                 // release resources
                 oOrgImage.Dispose();
 
                 return true;
+                }
             }
             catch (Exception ex)
             {
