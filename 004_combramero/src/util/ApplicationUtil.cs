@@ -1184,10 +1184,10 @@ namespace com.bramero.util
             {
                 if (File.Exists(file_Path) && file_Path.ToLower().EndsWith(".azip"))
                 {
-                    // Strips the five characters of ".azip" and unzips beside the archive, e.g.
-                    // "C:\x\pack.azip" becomes "C:\x\pack\". Any folder already at that path is
-                    // deleted first.
-                    String dir_path = file_Path.Substring(0, file_Path.Length - 5)+"\\";
+                    // Strips the five characters of ".azip" and unzips beside the archive into a
+                    // new uniquely named folder, e.g. "C:\x\pack.azip" becomes "C:\x\pack_<guid>\",
+                    // so no existing folder is touched.
+                    String dir_path = file_Path.Substring(0, file_Path.Length - 5) + "_" + Guid.NewGuid().ToString("N") + "\\";
 
                     FileUtil.DeleteFileByDirectory(dir_path);
 
