@@ -29,7 +29,7 @@ public class WeatherFeedManager:FeedManager
                         string file = local + "/" + keys[i] + ".xml";
                         string[] sMediaSettings = keys[i].Split(new char[] { '|' });
 
-                        if (sMediaSettings.Length >= 2)
+                        if (sMediaSettings.Length >= 1)
                         {
                             if (sMediaSettings.Length  >= 2)
                             {
