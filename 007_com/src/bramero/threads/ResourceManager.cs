@@ -665,6 +665,8 @@ namespace com.bramero.threads
 
         private void GetFeeds(ArrayList showNames)
         {
+            if (showNames == null)
+                return;
             for (int iCnt = 0; iCnt < showNames.Count; iCnt++)
             {
                 string playlist_file = CACHE_TEMP + XML_PATH + "/" + (string)showNames[iCnt] + ".xml";
