@@ -30,7 +30,7 @@ namespace com.bramero
                 IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 9050);
                 newsock.Bind(ipep);
                 
-                EndPoint Remote = (EndPoint)ipep;
+                EndPoint Remote = ipep;
 
                 logging.Logger.sync("Ready to receive sync...");
                 byte[] data = new byte[1024];

@@ -163,7 +163,7 @@ namespace com.bramero
 					    // Outside standalone mode the layout is fitted into a 936x702 preview,
 					    // which is a 0.75 (4:3) ratio. A taller layout keeps the height and
 					    // narrows the width; a wider one keeps the width and shortens the height.
-					    double screen_ratio  = ((double)layoutInfo.LayoutHeight)/((double)layoutInfo.LayoutWidth);
+					    double screen_ratio  = layoutInfo.LayoutHeight/((double)layoutInfo.LayoutWidth);
 					    if (screen_ratio > 0.75)
 					    {
 						    // Example: a 1080x1920 portrait layout has a ratio of about 1.78, so
@@ -184,8 +184,8 @@ namespace com.bramero
                         // Zone coordinates from the layout file are multiplied by these factors in
                         // getSlideShow. With a 1920-wide layout in a 936 preview, WidthScale is
                         // 0.4875.
-                        WidthScale = ((double)this.Width)/((double)layoutInfo.LayoutWidth);
-					    HeightScale = ((double)this.Height)/((double)layoutInfo.LayoutHeight);
+                        WidthScale = this.Width/((double)layoutInfo.LayoutWidth);
+					    HeightScale = this.Height/((double)layoutInfo.LayoutHeight);
 				    }
 				    ScreenWidth = this.Width;
 				    ScreenHeight = this.Height;
@@ -1463,7 +1463,7 @@ namespace com.bramero
             {
                 // Integer division truncates before the +1, so an exact multiple still gets an
                 // extra line. A width of 1872 on a 936 control yields 3 lines, not 2.
-                int lineNumber = (int)(size.Width/this.Width)+1;
+                int lineNumber = size.Width/this.Width+1;
                 int textHeight = size.Height+5;
                 int height = textHeight*lineNumber;
                 if(height>this.Height)
@@ -1475,7 +1475,7 @@ namespace com.bramero
 
 			    if(textLabelVerticalAlignment==1)
 			    {
-				    textLabel.Location = new System.Drawing.Point(0, (int) (this.Height-textLabel.Height)/2);
+				    textLabel.Location = new System.Drawing.Point(0, (this.Height-textLabel.Height)/2);
 			    }
 			    else if(textLabelVerticalAlignment==2)
 			    {
@@ -1509,7 +1509,7 @@ namespace com.bramero
 			    textLabel.Height = size.Height+5;
 			    if(textLabelVerticalAlignment==1)
 			    {
-				    textLabel.Location = new System.Drawing.Point(0, (int) (this.Height-textLabel.Height)/2);
+				    textLabel.Location = new System.Drawing.Point(0, (this.Height-textLabel.Height)/2);
 			    }
 			    else if(textLabelVerticalAlignment==2)
 			    {
@@ -1524,7 +1524,7 @@ namespace com.bramero
 			    {
 				    // Centre alignment places the label at half the spare width. A 300 px label on
 				    // a 936 px control lands at x = 318.
-				    textLabel.Location = new System.Drawing.Point((int) (this.Width - textLabel.Width)/2,textLabel.Location.Y);
+				    textLabel.Location = new System.Drawing.Point((this.Width - textLabel.Width)/2,textLabel.Location.Y);
 			    }
 			    else if (textLabelAlignment == 2)
 			    {

@@ -590,7 +590,7 @@ namespace com.bramero {
                 {           
                     if(XMLSettings.readBool("video.hog"))
                     {
-                        string video_mode = (string)XMLSettings.readString("video_mode");
+                        string video_mode = XMLSettings.readString("video_mode");
                         if (!String.IsNullOrEmpty(video_mode) && video_mode.ToLower().Equals("directx"))
                         {
                             Logger.info("[PLAYER]Set up video.hog for screen capture");

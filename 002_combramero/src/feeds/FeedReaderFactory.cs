@@ -30,7 +30,7 @@ namespace com.bramero.feeds
                 FeedReader manager = (FeedReader)FEEDS[feedName];
                 if (manager == null)
                 {
-                    manager = (FeedReader)new ExternalFeedReader(fields);
+                    manager = new ExternalFeedReader(fields);
                     if (manager != null)
                     {
                         manager.setName(feedName);
@@ -71,7 +71,7 @@ namespace com.bramero.feeds
                 FeedReader manager = (FeedReader)FEEDS[feedName];
                 if (manager == null)
                 {
-                    manager = (FeedReader)new MlsFeedReader(fields);
+                    manager = new MlsFeedReader(fields);
                     if (manager != null)
                     {
                         // The reader's name is the fixed "feed-mls", not the per-URL cache key, so
@@ -111,7 +111,7 @@ namespace com.bramero.feeds
                 FeedReader manager = (FeedReader)FEEDS[feedName];
                 if (manager == null)
                 {
-                    manager = (FeedReader)new FacebookFeedReader(fields);
+                    manager = new FacebookFeedReader(fields);
                     if (manager != null)
                     {
                         // The reader's name is the fixed "feed-facebook", not the per-URL cache
@@ -153,13 +153,13 @@ namespace com.bramero.feeds
 				switch(feedName)
 				{
 					case "feed-yahoonews" :
-						manager = (FeedReader)new NewsFeedReader();
+						manager = new NewsFeedReader();
 						break;
                     case "feed-rssweather" :
-                        manager = (FeedReader)new WeatherFeedReader();
+                        manager = new WeatherFeedReader();
                         break;                        
 					case "beam":
-                        manager = (FeedReader)new BeamFeedReader();
+                        manager = new BeamFeedReader();
 						break;
 					default:
 						break;
@@ -169,7 +169,7 @@ namespace com.bramero.feeds
 				{
 					if(feedName.StartsWith("feed-") )
 					{
-						manager = (FeedReader)new GenericFeedReader();
+						manager = new GenericFeedReader();
 					}
 					else
 					{

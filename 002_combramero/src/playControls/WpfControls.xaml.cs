@@ -71,7 +71,7 @@ namespace com.bramero.playControls
 					//set the audio level.
 					if(audioOn) {
 						// The WPF volume runs from 0 to 1, so a setting of 7 gives 0.7.
-						mediaElement1.Volume	= (double)audioVolume / 10.0;
+						mediaElement1.Volume	= audioVolume / 10.0;
 					} else {
 						mediaElement1.Volume	= 0.0;
 					}

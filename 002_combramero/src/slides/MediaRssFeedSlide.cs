@@ -319,8 +319,8 @@ namespace com.bramero.slides
 							mediaItem = (XmlElement)xn;
 							if (mediaItem.Name.Equals("media:content"))
 							{
-								string src = ((XmlElement)mediaItem).GetAttribute("url");
-								duration = ((XmlElement)mediaItem).GetAttribute("duration");
+								string src = mediaItem.GetAttribute("url");
+								duration = mediaItem.GetAttribute("duration");
 								if (src != null && src != "")
 								{
 									// Only entries already downloaded into the media folder are

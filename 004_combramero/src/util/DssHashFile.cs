@@ -46,9 +46,9 @@ namespace com.bramero.util
 						// Bytes outside 0x20-0x7F become spaces, so files that differ only in such
 						// bytes give the same hash.
 						if(fbytes[iNew] >= 0X20 && fbytes[iNew] <= 0X7F){
-							fBytes[iIndex] = (byte)fbytes[iNew];
+							fBytes[iIndex] = fbytes[iNew];
 						}else{
-							fBytes[iIndex] = (byte)0x20;
+							fBytes[iIndex] = 0x20;
 						}
 						iIndex++;
 					}
@@ -70,9 +70,9 @@ namespace com.bramero.util
 					for(int iF = 0; iF < fbytes.Length; iF++)
 					{
 						if(fbytes[iF] >= 0X20 && fbytes[iF] <= 0X7F){
-							fBytes[iIndex] = (byte)fbytes[iF];
+							fBytes[iIndex] = fbytes[iF];
 						}else{
-							fBytes[iIndex] = (byte)0x20;
+							fBytes[iIndex] = 0x20;
 						}
 						iIndex++;
 					}
@@ -84,9 +84,9 @@ namespace com.bramero.util
 					for(int iL = 0; iL < lbytes.Length; iL++)
 					{
 						if(lbytes[iL] >= 0X20 && lbytes[iL] <= 0X7F){
-							fBytes[iIndex] = (byte)lbytes[iL];
+							fBytes[iIndex] = lbytes[iL];
 						}else{
-							fBytes[iIndex] = (byte)0x20;
+							fBytes[iIndex] = 0x20;
 						}
 						iIndex++;
 					}
@@ -137,9 +137,9 @@ namespace com.bramero.util
 				for(int i = 0; i < fbytes.Length; i++)
 				{
 					if(fbytes[i] >= 0X20 && fbytes[i] <= 0X7F){
-							fBytes[iIndex] = (byte)fbytes[i];
+							fBytes[iIndex] = fbytes[i];
 					}else{
-						fBytes[iIndex] = (byte)0x20;
+						fBytes[iIndex] = 0x20;
 					}
 					iIndex++;
 				}

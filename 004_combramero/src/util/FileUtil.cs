@@ -810,7 +810,7 @@ namespace com.bramero.util
 			for (int i = 0; i < daysSaved; i++)
 			{
 				keepDays.Add(today.ToString("yyyyMMdd"));
-				today = today.AddDays((double)-1);
+				today = today.AddDays(-1);
 			}
 
 			try

@@ -97,7 +97,7 @@ namespace com.bramero.playControls.VideoControls
                     // gives full volume.
                     axWindowsMediaPlayer.settings.volume = width * 10;
                     axWindowsMediaPlayer.settings.mute = !isMute;
-                    axWindowsMediaPlayer.settings.balance = (int)balance;
+                    axWindowsMediaPlayer.settings.balance = balance;
                     this.axWindowsMediaPlayer.Location = new System.Drawing.Point(0, 0);
                     this.axWindowsMediaPlayer.Size = new System.Drawing.Size(this.Width, this.Height);
 
@@ -109,8 +109,8 @@ namespace com.bramero.playControls.VideoControls
                         if (stractch == "exactfit" && vidoe_width > 0 && vidoe_height > 0)
                         {
                             //need resize or not
-                            double scaleW = (double)this.Width / (double)vidoe_width;
-                            double scaleH = (double)this.Height / (double)vidoe_height;
+                            double scaleW = this.Width / (double)vidoe_width;
+                            double scaleH = this.Height / (double)vidoe_height;
                             if (scaleW > scaleH)
                             {
                                 // The scale is cut to a whole number and one is added, so the
@@ -118,20 +118,20 @@ namespace com.bramero.playControls.VideoControls
                                 // control. For example, a 1920x1080 control with a 1280x720 video
                                 // gives 1.5 on both sides, so the else branch sets 1080 high and
                                 // 2560 wide.
-                                axWindowsMediaPlayer.Height = (int)vidoe_height * ((int)scaleW + 1);
+                                axWindowsMediaPlayer.Height = vidoe_height * ((int)scaleW + 1);
                                 axWindowsMediaPlayer.Width = this.Width;
                             }
                             else
                             {
                                 axWindowsMediaPlayer.Height = this.Height;
-                                axWindowsMediaPlayer.Width = (int)vidoe_width * ((int)scaleH + 1);
+                                axWindowsMediaPlayer.Width = vidoe_width * ((int)scaleH + 1);
                             }
                             // The player is centred, so any overflow gets a negative offset and is
                             // cropped evenly. In the example, the left edge is 960 - 1280 = -320.
                             int tolWidth = this.Width / 2;
-                            tolWidth = tolWidth - (int)this.axWindowsMediaPlayer.Width / 2;
+                            tolWidth = tolWidth - this.axWindowsMediaPlayer.Width / 2;
                             int tolHeight = this.Height / 2;
-                            tolHeight = tolHeight - (int)this.axWindowsMediaPlayer.Height / 2;
+                            tolHeight = tolHeight - this.axWindowsMediaPlayer.Height / 2;
                             this.axWindowsMediaPlayer.Location = new System.Drawing.Point(tolWidth, tolHeight);
                         }
                     }

@@ -62,7 +62,7 @@ namespace com.bramero.threads
 				listener.Bind(ipLocal);
 				
                 //CONVERT IP FROM IPEndPoint TO ENDPOINT
-				EndPoint ipRemote = (EndPoint)ipLocal;
+				EndPoint ipRemote = ipLocal;
 				
                 byte[] data = new byte[1024];
 				

@@ -1653,7 +1653,7 @@ namespace com.bramero.threads
                 msg_buffer_1[3] = MSG_RESTORE_PLAYER_APPLICATION_RESPONSE;
                 msg_buffer_1[4] = 0;
                 msg_buffer_1[5] = 7;
-                msg_buffer_1[6] = (byte)ERROR0;
+                msg_buffer_1[6] = ERROR0;
                 CopyLastByte(msg_buffer_1, msg_length);
                 SendMsgToClient(msg_buffer_1);
                 Array.Clear(msg_buffer_1, 0, msg_length);
@@ -1669,7 +1669,7 @@ namespace com.bramero.threads
         {
             if (msgBuffer != null && msgBuffer.Length >= 3)
             {
-                this._current_request = (int)msgBuffer[2];
+                this._current_request = msgBuffer[2];
                 switch (msgBuffer[2])
                 {
                     //Debug and Status
@@ -2783,7 +2783,7 @@ namespace com.bramero.threads
                     int nBytes = _fs.Read(msg_buffer, 7, BufferSize - 7);
                     if (nBytes > 0)
                     {
-                        byte[] lenght_buffer = GetMsgLengthFromInt((int)(nBytes + 7));
+                        byte[] lenght_buffer = GetMsgLengthFromInt(nBytes + 7);
                         msg_buffer[4] = lenght_buffer[0];
                         msg_buffer[5] = lenght_buffer[1];
                         CopyLastByte(msg_buffer, nBytes + 7);

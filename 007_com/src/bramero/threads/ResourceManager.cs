@@ -314,7 +314,7 @@ namespace com.bramero.threads
 
                     if (dom != null)
                     {
-                        XmlNode element = (XmlNode)dom.SelectSingleNode("site_layout");
+                        XmlNode element = dom.SelectSingleNode("site_layout");
                         if (element == null)
                         {
                             return null; //can't proceed, we need the root element

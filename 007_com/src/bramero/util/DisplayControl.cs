@@ -271,8 +271,8 @@ namespace com.bramero.util
                 else
                 {
                     
-                    float widthScale = (float)iOrgWidth / (float)width;
-                    float heightScale = (float)iOrgHeight / (float)height;
+                    float widthScale = iOrgWidth / (float)width;
+                    float heightScale = iOrgHeight / (float)height;
 
                     if (widthScale > heightScale)
                     {
