@@ -109,7 +109,6 @@ namespace com.bramero.theads
                 //===Check all trigger
                 if (layoutManager.TriggerLayers != null && layoutManager.TriggerLayers.Count > 0)
                 {
-                    //Fix issue for slideshow trigger: EXA111207 
                     foreach (SlideShow triggerLayer in layoutManager.TriggerLayers)
                     {
                         if (triggerLayer != null && triggerLayer.Visible && triggerLayer.currentTriggerInfo != null)
