@@ -74,13 +74,13 @@ namespace com.bramero.playControls.VideoControls
                 {
                     return false;
                 }
-                string stractch = args[1].ToString();
+                string stretch = args[1].ToString();
                 bool isLoop = bool.Parse(args[2].ToString());
-                bool isMute = bool.Parse(args[3].ToString());
-                int width = int.Parse(args[4].ToString());
+                bool isSound = bool.Parse(args[3].ToString());
+                int volume = int.Parse(args[4].ToString());
                 int balance = int.Parse(args[5].ToString());
-                int vidoe_width = int.Parse(args[6].ToString());
-                int vidoe_height = int.Parse(args[7].ToString());
+                int video_width = int.Parse(args[6].ToString());
+                int video_height = int.Parse(args[7].ToString());
 
                 string fileName = args[0].ToString();
                 if (axWindowsMediaPlayer != null && File.Exists(fileName))
@@ -95,22 +95,22 @@ namespace com.bramero.playControls.VideoControls
                     }
                     // The player's volume runs from 0 to 100, so args[4] counts in tens, and 10
                     // gives full volume.
-                    axWindowsMediaPlayer.settings.volume = width * 10;
-                    axWindowsMediaPlayer.settings.mute = !isMute;
+                    axWindowsMediaPlayer.settings.volume = volume * 10;
+                    axWindowsMediaPlayer.settings.mute = !isSound;
                     axWindowsMediaPlayer.settings.balance = balance;
                     this.axWindowsMediaPlayer.Location = new System.Drawing.Point(0, 0);
                     this.axWindowsMediaPlayer.Size = new System.Drawing.Size(this.Width, this.Height);
 
-                    if (stractch != "false")
+                    if (stretch != "false")
                     {
                         axWindowsMediaPlayer.stretchToFit = true;
                         // Only "exactfit" with positive video dimensions also enlarges and crops.
                         // Any value other than "false" still turns on stretching.
-                        if (stractch == "exactfit" && vidoe_width > 0 && vidoe_height > 0)
+                        if (stretch == "exactfit" && video_width > 0 && video_height > 0)
                         {
                             //need resize or not
-                            double scaleW = this.Width / (double)vidoe_width;
-                            double scaleH = this.Height / (double)vidoe_height;
+                            double scaleW = this.Width / (double)video_width;
+                            double scaleH = this.Height / (double)video_height;
                             if (scaleW > scaleH)
                             {
                                 // The scale is cut to a whole number and one is added, so the
@@ -118,13 +118,13 @@ namespace com.bramero.playControls.VideoControls
                                 // control. For example, a 1920x1080 control with a 1280x720 video
                                 // gives 1.5 on both sides, so the else branch sets 1080 high and
                                 // 2560 wide.
-                                axWindowsMediaPlayer.Height = vidoe_height * ((int)scaleW + 1);
+                                axWindowsMediaPlayer.Height = video_height * ((int)scaleW + 1);
                                 axWindowsMediaPlayer.Width = this.Width;
                             }
                             else
                             {
                                 axWindowsMediaPlayer.Height = this.Height;
-                                axWindowsMediaPlayer.Width = vidoe_width * ((int)scaleH + 1);
+                                axWindowsMediaPlayer.Width = video_width * ((int)scaleH + 1);
                             }
                             // The player is centred, so any overflow gets a negative offset and is
                             // cropped evenly. In the example, the left edge is 960 - 1280 = -320.
