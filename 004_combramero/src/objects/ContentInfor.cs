@@ -39,7 +39,7 @@ namespace com.bramero.objects
 			this.Duration = duration;
 			this.StartTime = start_time;
 			this.EndTime = end_time;
-			this.RecurrunceRule = rrule;
+			this.RecurrenceRule = rrule;
 			this.Status = status;
 			this.FullScreen = fullscreen;
 			this.SlaveContentID = slave_content_id;
@@ -57,7 +57,7 @@ namespace com.bramero.objects
 		public string Duration { get; set; }
 		public string StartTime { get; set; }
 		public string EndTime { get; set; }
-		public string RecurrunceRule { get; set; }
+		public string RecurrenceRule { get; set; }
 		public string Status { get; set; }
 		public string FullScreen { get; set; }
 		public string SlaveContentID { get; set; }

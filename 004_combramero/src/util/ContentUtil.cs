@@ -45,7 +45,7 @@ namespace com.bramero.util
 				infor.FullScreen = content_element.GetAttribute("fullscreen");
 				infor.StartTime = content_element.GetAttribute("start_time");
 				infor.EndTime = content_element.GetAttribute("end_time");
-				infor.RecurrunceRule = content_element.GetAttribute("rrule");
+				infor.RecurrenceRule = content_element.GetAttribute("rrule");
 				infor.SlaveContentID = content_element.GetAttribute("slave_content_id");
 				infor.MyTemplate = content_element.GetAttribute("my_template");
 

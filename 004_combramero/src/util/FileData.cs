@@ -24,7 +24,7 @@ namespace com.bramero.util
 		}
 
 		//Size in the same units as ResourceDirectory.TotalSizeToString
-		public string FileSizeToShtring
+		public string FileSizeToString
 		{
 			get
 			{

@@ -237,7 +237,7 @@ namespace com.bramero.util
 				xContent.SetAttribute("fullscreen", content_infor.FullScreen);
 				xContent.SetAttribute("start_time", content_infor.StartTime);
 				xContent.SetAttribute("end_time", content_infor.EndTime);
-				xContent.SetAttribute("rrule", content_infor.RecurrunceRule);
+				xContent.SetAttribute("rrule", content_infor.RecurrenceRule);
 				xContent.SetAttribute("slave_content_id", content_infor.SlaveContentID);
 				xContent.SetAttribute("my_template", content_infor.MyTemplate);
 				
@@ -405,7 +405,7 @@ namespace com.bramero.util
 				xContent.SetAttribute("fullscreen", content_infor.FullScreen);
 				xContent.SetAttribute("start_time", content_infor.StartTime);
 				xContent.SetAttribute("end_time", content_infor.EndTime);
-				xContent.SetAttribute("rrule", content_infor.RecurrunceRule);
+				xContent.SetAttribute("rrule", content_infor.RecurrenceRule);
 				xContent.SetAttribute("slave_content_id", content_infor.SlaveContentID);
 				
 				if (content_infor.FieldList != null && content_infor.FieldList.Count > 0)
@@ -538,7 +538,7 @@ namespace com.bramero.util
 						xPlaylist.SetAttribute("fullscreen", content_infor.FullScreen);
 						xPlaylist.SetAttribute("start_time", content_infor.StartTime);
 						xPlaylist.SetAttribute("end_time", content_infor.EndTime);
-						xPlaylist.SetAttribute("rrule", content_infor.RecurrunceRule);
+						xPlaylist.SetAttribute("rrule", content_infor.RecurrenceRule);
 						xPlaylist.SetAttribute("slave_content_id", content_infor.SlaveContentID);
 						xPlaylist.SetAttribute("my_template", content_infor.MyTemplate);
 						
@@ -684,7 +684,7 @@ namespace com.bramero.util
 						xPlaylist.SetAttribute("fullscreen", content_infor.FullScreen);
 						xPlaylist.SetAttribute("start_time", content_infor.StartTime);
 						xPlaylist.SetAttribute("end_time", content_infor.EndTime);
-						xPlaylist.SetAttribute("rrule", content_infor.RecurrunceRule);
+						xPlaylist.SetAttribute("rrule", content_infor.RecurrenceRule);
 						xPlaylist.SetAttribute("slave_content_id", content_infor.SlaveContentID);
 						
 						if (content_infor.FieldList != null && content_infor.FieldList.Count > 0)
@@ -917,7 +917,7 @@ namespace com.bramero.util
 										int se = int.Parse(seq);
 										if (se < 0) continue;
 										
-										ContentInfor tempContent = new ContentInfor(content_infor.AppID, content_infor.ZoneName, content_infor.ContentID, content_infor.Descrition, content_infor.TemplateName, content_infor.TemplateType, seq, content_infor.Duration, content_infor.StartTime, content_infor.EndTime, content_infor.RecurrunceRule, content_infor.Status, content_infor.FullScreen, content_infor.SlaveContentID, content_infor.MyTemplate);
+										ContentInfor tempContent = new ContentInfor(content_infor.AppID, content_infor.ZoneName, content_infor.ContentID, content_infor.Descrition, content_infor.TemplateName, content_infor.TemplateType, seq, content_infor.Duration, content_infor.StartTime, content_infor.EndTime, content_infor.RecurrenceRule, content_infor.Status, content_infor.FullScreen, content_infor.SlaveContentID, content_infor.MyTemplate);
 										// The copies share one FieldList instance rather than each
 										// holding their own.
 										tempContent.FieldList = content_infor.FieldList;
@@ -1004,7 +1004,7 @@ namespace com.bramero.util
 									{
 										try
 										{
-											ContentInfor tempContent = new ContentInfor(content_infor.AppID, content_infor.ZoneName, content_infor.ContentID, content_infor.Descrition, content_infor.TemplateName, content_infor.TemplateType, seq, content_infor.Duration, content_infor.StartTime, content_infor.EndTime, content_infor.RecurrunceRule, content_infor.Status, content_infor.FullScreen, content_infor.SlaveContentID, content_infor.MyTemplate);
+											ContentInfor tempContent = new ContentInfor(content_infor.AppID, content_infor.ZoneName, content_infor.ContentID, content_infor.Descrition, content_infor.TemplateName, content_infor.TemplateType, seq, content_infor.Duration, content_infor.StartTime, content_infor.EndTime, content_infor.RecurrenceRule, content_infor.Status, content_infor.FullScreen, content_infor.SlaveContentID, content_infor.MyTemplate);
 											tempContent.FieldList = content_infor.FieldList;
 											playlist_infor.AddContent(tempContent, true);
 										}
@@ -1101,7 +1101,7 @@ namespace com.bramero.util
 							xContent.SetAttribute("fullscreen", content_infor.FullScreen);
 							xContent.SetAttribute("start_time", content_infor.StartTime);
 							xContent.SetAttribute("end_time", content_infor.EndTime);
-							xContent.SetAttribute("rrule", content_infor.RecurrunceRule);
+							xContent.SetAttribute("rrule", content_infor.RecurrenceRule);
 							xContent.SetAttribute("slave_content_id", content_infor.SlaveContentID);
 							xContent.SetAttribute("my_template", content_infor.MyTemplate);
 

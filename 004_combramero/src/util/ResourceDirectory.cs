@@ -412,7 +412,7 @@ namespace com.bramero.util
 			//file size
 			if(fileSize==FILE_SIZE_ON)
 			{
-				String sizestr=filedata.FileSizeToShtring;
+				String sizestr=filedata.FileSizeToString;
 				if(sizestr.Length <16)
 				{
 					while(sizestr.Length<16)

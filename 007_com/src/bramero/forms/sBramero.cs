@@ -52,7 +52,7 @@ namespace com.bramero.forms
         public static ArrayList languagePages;
         public static PlayerInfor CurrentPlayerInfo;
         public static LicenseInfo CurrentLicenseInfo;
-        private BroadcastReceiver _reveiver;
+        private BroadcastReceiver _receiver;
         private ResourceManager _resource_manager;
         private UpdateManager _update_manager;
 
@@ -831,7 +831,7 @@ namespace com.bramero.forms
             try
             {
                 StopBroadcast();
-                _reveiver = new BroadcastReceiver();
+                _receiver = new BroadcastReceiver();
             }
             catch (Exception e)
             {
@@ -843,10 +843,10 @@ namespace com.bramero.forms
         {
             try
             {
-                if (_reveiver != null)
+                if (_receiver != null)
                 {
-                    _reveiver.Dispose();
-                    _reveiver = null;
+                    _receiver.Dispose();
+                    _receiver = null;
                 }
             }
             catch (Exception e)

@@ -19,13 +19,13 @@ namespace com.bramero.threads
 {
     public class PlayerTCPClient
     {
-        public const int HERDER_REQUEST1 = 32;  // 0x20
-        public const int HERDER_REQUEST2 = 32;  // 0x20
-        public const int HERDER_RESPONSE1 = 32; // 0x20
-        public const int HERDER_RESPONSE2 = 32; // 0x20
+        public const int HEADER_REQUEST1 = 32;  // 0x20
+        public const int HEADER_REQUEST2 = 32;  // 0x20
+        public const int HEADER_RESPONSE1 = 32; // 0x20
+        public const int HEADER_RESPONSE2 = 32; // 0x20
         public const int API_VERSION = 1;
-        public const int MSG_ACTIVR_CONTENT_REQUEST = 1;
-        public const int MSG_ACTIVR_CONTENT_RESPONSE = 129;
+        public const int MSG_ACTIVE_CONTENT_REQUEST = 1;
+        public const int MSG_ACTIVE_CONTENT_RESPONSE = 129;
         public const int MSG_STATE_CHANGE_REQUEST = 2;
         public const int MSG_STATE_CHANGE_RESPONSE = 130;
 
@@ -91,10 +91,10 @@ namespace com.bramero.threads
         private const string CMD_SHOW_HIDDEN = "show_hidden";
 
         //Use for Agent
-        private const int AGENT_HERDER_REQUEST1 = 160;  // 0xA0
-        private const int AGENT_HERDER_REQUEST2 = 243;  // 0xF3
-        private const int AGENT_HERDER_RESPONSE1 = 95;  // 0x5F
-        private const int AGENT_HERDER_RESPONSE2 = 12;  // 0x0C
+        private const int AGENT_HEADER_REQUEST1 = 160;  // 0xA0
+        private const int AGENT_HEADER_REQUEST2 = 243;  // 0xF3
+        private const int AGENT_HEADER_RESPONSE1 = 95;  // 0x5F
+        private const int AGENT_HEADER_RESPONSE2 = 12;  // 0x0C
 
         private const int AGENT_API_VERSION = 2;
         private const int ERROR_NO_RESPONSE = 255;  // 0xFF
@@ -131,7 +131,7 @@ namespace com.bramero.threads
         private const int MSG_NEW_SEND_TRIGGER_PLAY_STOP_REQUEST = 42;
         private const int MSG_NEW_SEND_TRIGGER_EXIT_REQUEST = 43;
 
-        public const string CMD_ACTIVR_CONTENT = "get_active_content";
+        public const string CMD_ACTIVE_CONTENT = "get_active_content";
         public const string CMD_SEND_TRIGGER_PLAYER_STOP = "send_trigger_play_stop";
         public const string CMD_EXIT_TRIGGER = "exit_trigger";
         public const string CMD_SEND_TEXT_OVERLAY = "send_text_overlay";
@@ -287,11 +287,11 @@ namespace com.bramero.threads
 
                     byte[] message = new byte[nBytes];
                     Array.Copy(_buffer, 0, message, 0, nBytes);
-                    if (message != null && message.Length >= 3 && message[0] == HERDER_REQUEST1 && message[1] == HERDER_REQUEST2 && message[2] == API_VERSION1)
+                    if (message != null && message.Length >= 3 && message[0] == HEADER_REQUEST1 && message[1] == HEADER_REQUEST2 && message[2] == API_VERSION1)
                     {
                         VerifyAPI1(message);    //API1
                     }
-                    else if (message != null && message.Length >= 4 && message[0] == HERDER_REQUEST1 && message[1] == HERDER_REQUEST2 && message[3] == API_VERSION)
+                    else if (message != null && message.Length >= 4 && message[0] == HEADER_REQUEST1 && message[1] == HEADER_REQUEST2 && message[3] == API_VERSION)
                     {
                         VerifyAgentAPI(message);
                     }
@@ -401,7 +401,7 @@ namespace com.bramero.threads
                             VerifyShowHidden(msg_buffer);
                             break;
                         case MSG_RS232_COMMAND_REQUEST:
-                            VerifyRss232Command(msg_buffer);
+                            VerifyRS232Command(msg_buffer);
                             break;
                         case MSG_PLAYER_STATUS_REQUEST:
                             VerifyGetPlayerStatus();
@@ -520,14 +520,14 @@ namespace com.bramero.threads
                     }
 
                     info_length = 12 + machineID_length + computerName_length + player_version_length +activateKey_length + status_length;
-                    byte[] lenght_buffer = GetMsgLengthFromInt(info_length);
+                    byte[] length_buffer = GetMsgLengthFromInt(info_length);
                     data = new byte[info_length];
-                    data[0] = HERDER_RESPONSE1;
-                    data[1] = HERDER_RESPONSE2;
+                    data[0] = HEADER_RESPONSE1;
+                    data[1] = HEADER_RESPONSE2;
                     data[2] = API_VERSION1;
                     data[3] = MSG_LOGIN_RESPONSE;
-                    data[4] = lenght_buffer[0];
-                    data[5] = lenght_buffer[1];
+                    data[4] = length_buffer[0];
+                    data[5] = length_buffer[1];
                     data[6] = (byte)result;
                     data[7] = (byte)machineID_length;
                     if (machineID_length > 0 && machineID_bytes != null)
@@ -565,14 +565,14 @@ namespace com.bramero.threads
                         status_bytes = null;
                     }
 
-                    Array.Clear(lenght_buffer, 0, 2);
-                    lenght_buffer = null;
+                    Array.Clear(length_buffer, 0, 2);
+                    length_buffer = null;
                 }
                 else
                 {
                     data = new byte[7];
-                    data[0] = HERDER_RESPONSE1;
-                    data[1] = HERDER_RESPONSE2;
+                    data[0] = HEADER_RESPONSE1;
+                    data[1] = HEADER_RESPONSE2;
                     data[2] = API_VERSION1;
                     data[3] = MSG_LOGIN_RESPONSE;
                     data[4] = 0;
@@ -614,14 +614,14 @@ namespace com.bramero.threads
                     key_length = key_bytes.Length;
                 }
                 int msg_length = 7 + key_length;
-                byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+                byte[] length_buffer = GetMsgLengthFromInt(msg_length);
                 byte[] data = new byte[msg_length];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = API_VERSION1;
                 data[3] = MSG_PLAYER_KEY_RESPONSE;
-                data[4] = lenght_buffer[0];
-                data[5] = lenght_buffer[1];
+                data[4] = length_buffer[0];
+                data[5] = length_buffer[1];
                 data[6] = (byte)result;
                 if (key_length > 0 && key_bytes != null)
                 {
@@ -631,8 +631,8 @@ namespace com.bramero.threads
                 }
                 CopyLastByte(data, msg_length);
                 SendMsgToClient(data);
-                Array.Clear(lenght_buffer, 0, 2);
-                lenght_buffer = null;
+                Array.Clear(length_buffer, 0, 2);
+                length_buffer = null;
                 Array.Clear(data, 0, msg_length);
                 data = null;
             }
@@ -664,8 +664,8 @@ namespace com.bramero.threads
             {
                 int info_length = 7;
                 byte[] data = new byte[info_length];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = API_VERSION1;
                 data[3] = MSG_CHANGE_PASSCODE_RESPONSE;
                 data[4] = 0;
@@ -755,14 +755,14 @@ namespace com.bramero.threads
                     key_length = key_bytes.Length;
                 }
                 int msg_length = 8 + key_length;
-                byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+                byte[] length_buffer = GetMsgLengthFromInt(msg_length);
                 byte[] data = new byte[msg_length];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = API_VERSION1;
                 data[3] = MSG_GET_ACTIVATE_INFO_RESPONSE;
-                data[4] = lenght_buffer[0];
-                data[5] = lenght_buffer[1];
+                data[4] = length_buffer[0];
+                data[5] = length_buffer[1];
                 data[6] = (byte)result;
                 data[7] = (byte)key_result;
                 if (key_length > 0 && key_bytes != null)
@@ -773,8 +773,8 @@ namespace com.bramero.threads
                 }
                 CopyLastByte(data, msg_length);
                 SendMsgToClient(data);
-                Array.Clear(lenght_buffer, 0, 2);
-                lenght_buffer = null;
+                Array.Clear(length_buffer, 0, 2);
+                length_buffer = null;
                 Array.Clear(data, 0, msg_length);
                 data = null;
             }
@@ -838,19 +838,19 @@ namespace com.bramero.threads
             try
             {
                 int msg_length = 7;
-                byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+                byte[] length_buffer = GetMsgLengthFromInt(msg_length);
                 byte[] data = new byte[msg_length];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = API_VERSION1;
                 data[3] = MSG_DEACTIVATE_PLAYER_RESPONSE;
-                data[4] = lenght_buffer[0];
-                data[5] = lenght_buffer[1];
+                data[4] = length_buffer[0];
+                data[5] = length_buffer[1];
                 data[6] = (byte)result;
                 CopyLastByte(data, msg_length);
                 SendMsgToClient(data);
-                Array.Clear(lenght_buffer, 0, 2);
-                lenght_buffer = null;
+                Array.Clear(length_buffer, 0, 2);
+                length_buffer = null;
                 Array.Clear(data, 0, msg_length);
                 data = null;
             }
@@ -900,14 +900,14 @@ namespace com.bramero.threads
                 version_length = version_bytes.Length;
             }
             int msg_length = 7 + version_length;
-            byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+            byte[] length_buffer = GetMsgLengthFromInt(msg_length);
             byte[] msg_buffer = new byte[msg_length];
-            msg_buffer[0] = HERDER_RESPONSE1;
-            msg_buffer[1] = HERDER_RESPONSE2;
+            msg_buffer[0] = HEADER_RESPONSE1;
+            msg_buffer[1] = HEADER_RESPONSE2;
             msg_buffer[2] = API_VERSION1;
             msg_buffer[3] = MSG_CHECK_VERSION_RESPONSE;
-            msg_buffer[4] = lenght_buffer[0];
-            msg_buffer[5] = lenght_buffer[1];
+            msg_buffer[4] = length_buffer[0];
+            msg_buffer[5] = length_buffer[1];
             msg_buffer[6] = (byte)result;
             if (version_length > 0 && version_bytes != null)
             {
@@ -917,8 +917,8 @@ namespace com.bramero.threads
             }
             CopyLastByte(msg_buffer, msg_length);
             SendMsgToClient(msg_buffer);
-            Array.Clear(lenght_buffer, 0, 2);
-            lenght_buffer = null;
+            Array.Clear(length_buffer, 0, 2);
+            length_buffer = null;
             Array.Clear(msg_buffer, 0, msg_length);
             msg_buffer = null;
         }
@@ -959,7 +959,7 @@ namespace com.bramero.threads
             }
             StartToTalkPlayerTimer(show_hidden_command);
         }
-        private void VerifyRss232Command(byte[] msg_buffer)
+        private void VerifyRS232Command(byte[] msg_buffer)
         {
             try
             {
@@ -979,7 +979,7 @@ namespace com.bramero.threads
                 }
                 catch (Exception error)
                 {
-                    Logger.connect("[Player Client]VerifyRss232Command error: " + error.Message);
+                    Logger.connect("[Player Client]VerifyRS232Command error: " + error.Message);
                 }
                 int result_length = 0;
                 byte[] result_buffer = null;
@@ -989,14 +989,14 @@ namespace com.bramero.threads
                     result_length = result_buffer.Length;
                 }
                 int msg_length = 6 + result_length;
-                byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+                byte[] length_buffer = GetMsgLengthFromInt(msg_length);
                 byte[] msg_buffer2 = new byte[msg_length];
-                msg_buffer2[0] = HERDER_RESPONSE1;
-                msg_buffer2[1] = HERDER_RESPONSE2;
+                msg_buffer2[0] = HEADER_RESPONSE1;
+                msg_buffer2[1] = HEADER_RESPONSE2;
                 msg_buffer2[2] = API_VERSION1;
                 msg_buffer2[3] = MSG_RS232_COMMAND_RESPONSE;
-                msg_buffer2[4] = lenght_buffer[0];
-                msg_buffer2[5] = lenght_buffer[1];
+                msg_buffer2[4] = length_buffer[0];
+                msg_buffer2[5] = length_buffer[1];
                 if (result_length > 0 && result_buffer != null)
                 {
                     Array.Copy(result_buffer, 0, msg_buffer2, 6, result_length);
@@ -1005,14 +1005,14 @@ namespace com.bramero.threads
                 }
                 CopyLastByte(msg_buffer2, msg_length);
                 SendMsgToClient(msg_buffer2);
-                Array.Clear(lenght_buffer, 0, 2);
-                lenght_buffer = null;
+                Array.Clear(length_buffer, 0, 2);
+                length_buffer = null;
                 Array.Clear(msg_buffer2, 0, msg_length);
                 msg_buffer2 = null;
             }
             catch (Exception error)
             {
-                Logger.connect("[Player Client]VerifyRss232Command " + error.Message);
+                Logger.connect("[Player Client]VerifyRS232Command " + error.Message);
             }
         }
         private void VerifyGetPlayerStatus()
@@ -1036,14 +1036,14 @@ namespace com.bramero.threads
                 length = info_bytes.Length;
             }
             int msg_length = 7 + length;
-            byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+            byte[] length_buffer = GetMsgLengthFromInt(msg_length);
             byte[] msg_buffer = new byte[msg_length];
-            msg_buffer[0] = HERDER_RESPONSE1;
-            msg_buffer[1] = HERDER_RESPONSE2;
+            msg_buffer[0] = HEADER_RESPONSE1;
+            msg_buffer[1] = HEADER_RESPONSE2;
             msg_buffer[2] = API_VERSION1;
             msg_buffer[3] = MSG_PLAYER_STATUS_RESPONSE;
-            msg_buffer[4] = lenght_buffer[0];
-            msg_buffer[5] = lenght_buffer[1];
+            msg_buffer[4] = length_buffer[0];
+            msg_buffer[5] = length_buffer[1];
             msg_buffer[6] = (byte)result;
             if (length > 0 && info_bytes != null)
             {
@@ -1053,8 +1053,8 @@ namespace com.bramero.threads
             }
             CopyLastByte(msg_buffer, msg_length);
             SendMsgToClient(msg_buffer);
-            Array.Clear(lenght_buffer, 0, 2);
-            lenght_buffer = null;
+            Array.Clear(length_buffer, 0, 2);
+            length_buffer = null;
             Array.Clear(msg_buffer, 0, msg_length);
             msg_buffer = null;
         }
@@ -1090,8 +1090,8 @@ namespace com.bramero.threads
                 byte[] msg_buffer_1 = new byte[msg_length];
 
 
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_SET_DISPLAY_RESPONSE;
                 msg_buffer_1[4] = 0;
@@ -1524,22 +1524,22 @@ namespace com.bramero.threads
             try
             {
                 int msg_length = 8;
-                byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+                byte[] length_buffer = GetMsgLengthFromInt(msg_length);
                 byte[] msg_buffer_1 = new byte[msg_length];
 
 
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_CHECK_PLAYER_APPLICATION_RESPONSE;
-                msg_buffer_1[4] = lenght_buffer[0];
-                msg_buffer_1[5] = lenght_buffer[1];
+                msg_buffer_1[4] = length_buffer[0];
+                msg_buffer_1[5] = length_buffer[1];
                 msg_buffer_1[6] = (byte)result;
                 msg_buffer_1[7] = (byte)app_result;
                 CopyLastByte(msg_buffer_1, msg_length);
                 SendMsgToClient(msg_buffer_1);
-                Array.Clear(lenght_buffer, 0, 2);
-                lenght_buffer = null;
+                Array.Clear(length_buffer, 0, 2);
+                length_buffer = null;
                 Array.Clear(msg_buffer_1, 0, msg_length);
                 msg_buffer_1 = null;
             }
@@ -1647,8 +1647,8 @@ namespace com.bramero.threads
                 byte[] msg_buffer_1 = new byte[msg_length];
 
 
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_RESTORE_PLAYER_APPLICATION_RESPONSE;
                 msg_buffer_1[4] = 0;
@@ -1675,8 +1675,8 @@ namespace com.bramero.threads
                     //Debug and Status
                     case 1:
                         Logger.connect("[API]Get API: Active Content");
-                        _current_response = MSG_ACTIVR_CONTENT_RESPONSE;
-                        StartToTalkPlayerTimer(PlayerTCPClient.CMD_ACTIVR_CONTENT);
+                        _current_response = MSG_ACTIVE_CONTENT_RESPONSE;
+                        StartToTalkPlayerTimer(PlayerTCPClient.CMD_ACTIVE_CONTENT);
                         break;
                     case MSG_SEND_TRIGGER_EXIT_REQUEST:
                         Logger.connect("[API]Get API: send trigger exit");
@@ -1773,8 +1773,8 @@ namespace com.bramero.threads
             {
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = (byte)_current_response;
                 result_buffer[3] = 0;
                 result_buffer[4] = (byte)result_length;
@@ -1802,9 +1802,9 @@ namespace com.bramero.threads
                     return;
                 //re-create data buffer
                 byte[] data_buffer = new byte[data_length];
-                data_buffer[0] = HERDER_RESPONSE1;
-                data_buffer[1] = HERDER_RESPONSE2;
-                data_buffer[2] = MSG_ACTIVR_CONTENT_RESPONSE;
+                data_buffer[0] = HEADER_RESPONSE1;
+                data_buffer[1] = HEADER_RESPONSE2;
+                data_buffer[2] = MSG_ACTIVE_CONTENT_RESPONSE;
                 data_buffer[3] = data_length_buffer[0];
                 data_buffer[4] = data_length_buffer[1];
                 data_buffer[5] = 0;
@@ -1954,8 +1954,8 @@ namespace com.bramero.threads
             try
             {
                 byte[] data = new byte[18];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = MSG_SEND_TRIGGER_PLAY_STOP_RESPONSE;
                 data[3] = 0;
                 data[4] = 18;
@@ -2030,8 +2030,8 @@ namespace com.bramero.threads
                 byte[] result_buffer = new byte[result_length];
                 //change data length to byte array
                 byte[] data_length_buffer = GetMsgLengthFromInt(result_length);
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_GET_TRIGGER_LAYER_RESPONSE;
                 result_buffer[3] = data_length_buffer[0];
                 result_buffer[4] = data_length_buffer[1];
@@ -2090,8 +2090,8 @@ namespace com.bramero.threads
             try
             {
                 byte[] data = new byte[6];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = MSG_SEND_TRIGGER_EXIT_RESPONSE;
                 data[3] = 0;
                 data[4] = 6;
@@ -2154,8 +2154,8 @@ namespace com.bramero.threads
             try
             {
                 byte[] data = new byte[6];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = MSG_SEND_TEXT_OVERLAY_RESPONSE;
                 data[3] = 0;
                 data[4] = 6;
@@ -2182,8 +2182,8 @@ namespace com.bramero.threads
             {
 
                 byte[] data = new byte[6];
-                data[0] = HERDER_RESPONSE1;
-                data[1] = HERDER_RESPONSE2;
+                data[0] = HEADER_RESPONSE1;
+                data[1] = HEADER_RESPONSE2;
                 data[2] = MSG_TEXT_OVERLAY_EXIT_RESPONSE;
                 data[3] = 0;
                 data[4] = 6;
@@ -2219,8 +2219,8 @@ namespace com.bramero.threads
                 byte[] result_buffer = new byte[result_length];
                 //change data length to byte array
                 byte[] data_length_buffer = GetMsgLengthFromInt(result_length);
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_GET_LAYOUT_RESPONSE;
                 result_buffer[3] = data_length_buffer[0];
                 result_buffer[4] = data_length_buffer[1];
@@ -2268,8 +2268,8 @@ namespace com.bramero.threads
                 //change data length to byte array
                 byte[] data_length_buffer = GetMsgLengthFromInt(result_length);
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_GET_MAIN_ZONE_RESPONSE;
                 result_buffer[3] = data_length_buffer[0];
                 result_buffer[4] = data_length_buffer[1];
@@ -2308,8 +2308,8 @@ namespace com.bramero.threads
 
                 // re-create response key list header
                 byte[] dataAry1 = new byte[listSize];
-                dataAry1[0] = HERDER_RESPONSE1;
-                dataAry1[1] = HERDER_RESPONSE2;
+                dataAry1[0] = HEADER_RESPONSE1;
+                dataAry1[1] = HEADER_RESPONSE2;
                 dataAry1[2] = MSG_GET_ACTIVE_CONTENT_REMAIN_TIME_RESPONSE;
                 dataAry1[3] = dataLengthAry[0];
                 dataAry1[4] = dataLengthAry[1];
@@ -2367,8 +2367,8 @@ namespace com.bramero.threads
                 //change data length to byte array
                 byte[] data_length_buffer = GetMsgLengthFromInt(result_length);
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_TOP_MOST_RESPONSE;
                 result_buffer[3] = data_length_buffer[0];
                 result_buffer[4] = data_length_buffer[1];
@@ -2405,8 +2405,8 @@ namespace com.bramero.threads
             {
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_AIM_TRIGGER_RESPONSE;
                 result_buffer[3] = 0;
                 result_buffer[4] = (byte)result_length;
@@ -2462,8 +2462,8 @@ namespace com.bramero.threads
             {
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_TRIGGER_CONTENT_RESPONSE;
                 result_buffer[3] = 0;
                 result_buffer[4] = (byte)result_length;
@@ -2493,8 +2493,8 @@ namespace com.bramero.threads
             {
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_TRIGGER_MAIN_ZONET_RESPONSE;
                 result_buffer[3] = 0;
                 result_buffer[4] = (byte)result_length;
@@ -2531,8 +2531,8 @@ namespace com.bramero.threads
             {
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = MSG_SKIP_RESPONSE;
                 result_buffer[3] = 0;
                 result_buffer[4] = (byte)result_length;
@@ -2608,7 +2608,7 @@ namespace com.bramero.threads
                         String returnCommand = ary1[1];
                         switch (returnCommand)
                         {
-                            case CMD_ACTIVR_CONTENT:
+                            case CMD_ACTIVE_CONTENT:
                                 VerifyActiveContentResponseData(ary1[2]);//for API
                                 break;
                             case CMD_SEND_TRIGGER_PLAYER_STOP:
@@ -2704,8 +2704,8 @@ namespace com.bramero.threads
                 }
                 int result_length = 6;
                 byte[] result_buffer = new byte[result_length];
-                result_buffer[0] = HERDER_RESPONSE1;
-                result_buffer[1] = HERDER_RESPONSE2;
+                result_buffer[0] = HEADER_RESPONSE1;
+                result_buffer[1] = HEADER_RESPONSE2;
                 result_buffer[2] = API_VERSION1;
                 result_buffer[3] = MSG_RE_SEND_RESPONSE;
                 result_buffer[4] = 0;
@@ -2725,10 +2725,10 @@ namespace com.bramero.threads
         }
         private byte[] GetMsgLengthFromInt(int msg_length)
         {
-            byte[] lenght_buffer = new byte[2];
-            lenght_buffer[0] = (byte)(msg_length / 256);
-            lenght_buffer[1] = (byte)(msg_length % 256);
-            return lenght_buffer;
+            byte[] length_buffer = new byte[2];
+            length_buffer[0] = (byte)(msg_length / 256);
+            length_buffer[1] = (byte)(msg_length % 256);
+            return length_buffer;
         }
         //File
         public void CheckSendFile(int file_type, int file_size, String file_name)
@@ -2741,14 +2741,14 @@ namespace com.bramero.threads
                 file_name_length = file_name_buffer.Length;
             }
             int msg_length = 11 + file_name_length;
-            byte[] lenght_buffer = GetMsgLengthFromInt(msg_length);
+            byte[] length_buffer = GetMsgLengthFromInt(msg_length);
             byte[] msg_buffer = new byte[msg_length];
-            msg_buffer[0] = HERDER_RESPONSE1;
-            msg_buffer[1] = HERDER_RESPONSE2;
+            msg_buffer[0] = HEADER_RESPONSE1;
+            msg_buffer[1] = HEADER_RESPONSE2;
             msg_buffer[2] = API_VERSION1;
             msg_buffer[3] = MSG_CHECK_FILE_INFO_REQUEST;
-            msg_buffer[4] = lenght_buffer[0];
-            msg_buffer[5] = lenght_buffer[1];
+            msg_buffer[4] = length_buffer[0];
+            msg_buffer[5] = length_buffer[1];
             msg_buffer[6] = (byte)file_type;
             byte[] file_size_buffer = BitConverter.GetBytes(file_size);
             Array.Copy(file_size_buffer, 0, msg_buffer, 7, 4);
@@ -2773,8 +2773,8 @@ namespace com.bramero.threads
                 if (_fs != null)
                 {
                     byte[] msg_buffer = new byte[BufferSize];
-                    msg_buffer[0] = HERDER_RESPONSE1;
-                    msg_buffer[1] = HERDER_RESPONSE2;
+                    msg_buffer[0] = HEADER_RESPONSE1;
+                    msg_buffer[1] = HEADER_RESPONSE2;
                     msg_buffer[2] = API_VERSION1;
                     msg_buffer[3] = MSG_SEND_FILE_REQUEST;
                     msg_buffer[4] = 0;
@@ -2783,13 +2783,13 @@ namespace com.bramero.threads
                     int nBytes = _fs.Read(msg_buffer, 7, BufferSize - 7);
                     if (nBytes > 0)
                     {
-                        byte[] lenght_buffer = GetMsgLengthFromInt(nBytes + 7);
-                        msg_buffer[4] = lenght_buffer[0];
-                        msg_buffer[5] = lenght_buffer[1];
+                        byte[] length_buffer = GetMsgLengthFromInt(nBytes + 7);
+                        msg_buffer[4] = length_buffer[0];
+                        msg_buffer[5] = length_buffer[1];
                         CopyLastByte(msg_buffer, nBytes + 7);
                         _stream.Write(msg_buffer, 0, nBytes + 7);
-                        Array.Clear(lenght_buffer, 0, 2);
-                        lenght_buffer = null;
+                        Array.Clear(length_buffer, 0, 2);
+                        length_buffer = null;
                         Array.Clear(msg_buffer, 0, msg_buffer.Length);
                         msg_buffer = null;
                     }
@@ -3019,8 +3019,8 @@ namespace com.bramero.threads
             {
                 int msg_length = 8;
                 byte[] msg_buffer_1 = new byte[msg_length];
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_CHECK_FILE_INFO_RESPONSE;
                 msg_buffer_1[4] = 0;
@@ -3074,8 +3074,8 @@ namespace com.bramero.threads
             {
                 int msg_length = 8;
                 byte[] msg_buffer_1 = new byte[msg_length];
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_SEND_FILE_RESPONSE;
                 msg_buffer_1[4] = 0;
@@ -3098,8 +3098,8 @@ namespace com.bramero.threads
             {
                 int msg_length = 6;
                 byte[] msg_buffer_1 = new byte[msg_length];
-                msg_buffer_1[0] = HERDER_RESPONSE1;
-                msg_buffer_1[1] = HERDER_RESPONSE2;
+                msg_buffer_1[0] = HEADER_RESPONSE1;
+                msg_buffer_1[1] = HEADER_RESPONSE2;
                 msg_buffer_1[2] = API_VERSION1;
                 msg_buffer_1[3] = MSG_WAIT_REQUEST;
                 msg_buffer_1[4] = 0;
