@@ -39,16 +39,12 @@ namespace com.bramero.objects
         {
             if (layout_zone_infor != null && !string.IsNullOrEmpty(layout_zone_infor.ZoneName))
             {
-                bool isAdded = true;
-                if (isAdded)
+                if (this.ZoneList == null)
                 {
-                    if (this.ZoneList == null)
-                    {
-                        this.ZoneList = new ArrayList();
-                    }
-                    this.ZoneList.Add(layout_zone_infor);
-                    return true;
+                    this.ZoneList = new ArrayList();
                 }
+                this.ZoneList.Add(layout_zone_infor);
+                return true;
             }
             return false;
         }
