@@ -1189,8 +1189,6 @@ namespace com.bramero.util
                     // so no existing folder is touched.
                     String dir_path = file_Path.Substring(0, file_Path.Length - 5) + "_" + Guid.NewGuid().ToString("N") + "\\";
 
-                    FileUtil.DeleteFileByDirectory(dir_path);
-
                     UnZipClass.UnZip(file_Path, dir_path);
 
                     ApplicationInfor temp_app_infor = ReadAppXML(dir_path);

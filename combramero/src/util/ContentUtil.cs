@@ -327,11 +327,9 @@ namespace com.bramero.util
 				}
 
 				//1 unzip
-				string target_dir = filePath.Substring(0, filePath.Length - 5) + "_" + Guid.NewGuid().ToString("N") + "\\";
-
 				// Extraction uses a new uniquely named folder, so stale files cannot satisfy the
 				// completeness check and no existing folder is touched.
-				FileUtil.DeleteFileByDirectory(target_dir);
+				string target_dir = filePath.Substring(0, filePath.Length - 5) + "_" + Guid.NewGuid().ToString("N") + "\\";
 
 				UnZipClass.UnZip(filePath, target_dir);
 
