@@ -137,7 +137,7 @@ namespace com.bramero.util
                 {
                     Directory.CreateDirectory(rs232DirPath);
                 }
-                string destFile = AppUtil.GetAppPath() + PathUtil.RS232DirPath + name + ".xml";
+                string destFile = rs232DirPath + name + ".xml";
                 if (File.Exists(destFile))
                 {
                     FileUtil.DeleteFile(destFile);
