@@ -122,6 +122,7 @@ namespace Bramero.Tests
         [InlineData("powerpoint", "powerpoint", "<field name=\"file\">t/a.ppt</field>", "PowerPointSlide", "")]
         [InlineData("windows_media", "media_folder", "<field name=\"media_dir\">t</field>" + MediaFields, "MediaFolderSlide", "")]
         [InlineData("windows_media", "screenfeed_rss_video", "<field name=\"rss_url\">RES/t/rss.xml</field>" + MediaFields, "MediaRssFeedSlide", "")]
+        [InlineData("windows_media", "screenfeed_rss_video", "<field name=\"rss_url\">RES/t/flv.xml</field>" + MediaFields, "MediaRssFeedSlide", "templates/template_flv_slide.swf")]
         [InlineData("flash", "youtube", "<field name=\"as3var_youtube_url\">http://127.0.0.1/v</field><field name=\"as3var_video_type\">mp4</field><field name=\"as3var_video_resolution\">360</field>", "YoutubeSlide", "")]
         public void SlideFamilyPlaysItsFile(string type, string template, string fields, string slideClass, string played)
         {
@@ -140,6 +141,9 @@ namespace Bramero.Tests
             File.Copy(Path.Combine(resources, "a1.png"), Path.Combine(Path.Combine(resources, "http_download"), "127.0.0.1_8099_img.png"), true);
             File.WriteAllText(Path.Combine(t, "a.ppt"), "ppt");
             File.WriteAllText(Path.Combine(t, "clip.flv"), "FLV");
+            Directory.CreateDirectory(Path.Combine(t, "flv"));
+            File.WriteAllText(Path.Combine(Path.Combine(t, "flv"), HTTPFileUtil.generateFileName("http://127.0.0.1/c.flv")), "FLV");
+            File.WriteAllText(Path.Combine(t, "flv.xml"), "<rss xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><item><media:content url=\"http://127.0.0.1/c.flv\"/></item></channel></rss>");
             File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_flv_slide.swf"), "FWS");
             File.WriteAllText(Path.Combine(Path.Combine(resources, "templates"), "template_as3_t_news.swf"), "FWS");
             string playlist = Path.Combine(folder, "family.xml");
@@ -160,6 +164,9 @@ namespace Bramero.Tests
                 }
                 if (played != "")
                     Assert.StartsWith(Path.Combine(resources, played), PlayedFile(show));
+                // The flv template is handed the flv file to play.
+                if (played.EndsWith("flv_slide.swf"))
+                    Assert.Contains("&file=", ((AxShockwaveFlashObjects.AxShockwaveFlash)Find(show, typeof(AxShockwaveFlashObjects.AxShockwaveFlash))).FlashVars);
             }
         }
 

@@ -537,10 +537,23 @@ namespace com.bramero.slides
 				{
 					// use HTML page to play flv
 					Base = this.getResourcePath();
-					FlashVars = "";
+					FlashVars = getFlashVars();
 					filePath = Path.Combine(Path.Combine(this.getResourcePath(), "templates"), "template_flv_slide.swf");
 				}
 			}
+		}
+
+		private string getFlashVars()
+		{
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+
+			sb.Append("url=" + getResourcePath() + "\\");
+			sb.Append("&plkey=" + player.LICENSE);
+			sb.Append("&zwidth=" + slideShow.Width);
+			sb.Append("&zheight=" + slideShow.Height);
+			sb.Append("&file=" + System.Web.HttpUtility.UrlEncode(filePath));
+
+			return sb.ToString();
 		}
 
 		private void playFlash()
