@@ -96,5 +96,21 @@ namespace Bramero.Tests
             UnZipClass.UnZip(zip, target);
             Assert.Equal("zipped text", File.ReadAllText(Path.Combine(target, "sub", "a.txt")));
         }
+
+        // A directory's report: the header, the separator, the title and a line for each file.
+        [Fact]
+        public void DirectoryReportHasALineForEachPart()
+        {
+            string dir = Path.Combine(App, "report_test");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
+            // The class is internal to the library, so it is reached by reflection.
+            Type type = typeof(AppUtil).Assembly.GetType("com.bramero.util.ResourceDirectory");
+            object report = Activator.CreateInstance(type);
+            Assert.True((bool)type.GetMethod("ShowDir").Invoke(report, new object[] { dir }));
+            string[] lines = ((string)type.GetMethod("PrintResult").Invoke(report, null)).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(4, lines.Length);
+            Assert.StartsWith("a.txt", lines[3]);
+        }
     }
 }

@@ -368,15 +368,13 @@ namespace com.bramero.util
 					//basic string
 					StringBuilder resultSb=new StringBuilder();
 					//Set the basic information
-					resultSb.Append(DirectoryPath+"   total size: "+TotalSizeToString+"   number of files: "+FileCount);
-					// Unlike the text report, no line breaks are added, so this produces one
-					// continuous string.
-					resultSb.Append("..........................................................");
-					resultSb.Append("File Name:"+'\t'+'\t'+'\t'+'\t'+'\t'+SetTitleString());
+					resultSb.AppendLine(DirectoryPath+"   total size: "+TotalSizeToString+"   number of files: "+FileCount);
+					resultSb.AppendLine("..........................................................");
+					resultSb.AppendLine("File Name:"+'\t'+'\t'+'\t'+'\t'+'\t'+SetTitleString());
 					//Set information on file acquired
 					foreach(FileData fd in FileDatas)
 					{
-						resultSb.Append(SetFileString(fd));
+						resultSb.AppendLine(SetFileString(fd));
 					}
 					return resultSb.ToString();
 				}
