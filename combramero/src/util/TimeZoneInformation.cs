@@ -24,8 +24,7 @@ namespace com.bramero.util
 
         /// <summary>
         /// Copies the registry-derived bias and transition dates into the native layout and applies
-        /// them. The true result only means no exception was thrown; the return code from
-        /// SetTimeZoneInformation is not examined.
+        /// them. Returns false when SetTimeZoneInformation fails or throws.
         /// </summary>
         public static bool SetTimeZone(TimeZoneInformation TimeZone)
         {
@@ -45,7 +44,7 @@ namespace com.bramero.util
             {
                 int rc = NativeMethods.SetTimeZoneInformation(ref tzi);
 
-                return true;
+                return rc != 0;
             }
             catch
             {
